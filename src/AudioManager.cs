@@ -63,6 +63,7 @@ public class AudioManager : MonoBehaviour
 	private List<Tween> callbacks;
 
 	public static AudioManager get { get; private set; }
+	public static AudioManager Instance { get { return get; } }
 
 	//Громкость
 	public float musicVolume = 1, fxVolume = 1, speechVolume = 1;

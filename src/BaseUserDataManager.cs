@@ -1,9 +1,6 @@
 using Firebase.Database;
 
-using CodeStage.AntiCheat.Detectors;
-using CodeStage.AntiCheat.Genuine;
 using CodeStage.AntiCheat.ObscuredTypes;
-using CodeStage.AntiCheat.Storage;
 
 public abstract class BaseUserDataManager
 {

@@ -227,7 +227,7 @@ public class CarKeys : MonoBehaviour
         }
     }
 
-    public void HideCar(bool wonCar)
+    public void HideCar(bool wonCar = false)
     {
         if (wonCar)
         {

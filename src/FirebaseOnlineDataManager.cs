@@ -32,6 +32,7 @@ public class FirebaseOnlineDataManager : BaseUserDataManager {
 
         return _instance;
     }
+    public static FirebaseOnlineDataManager Instance() { return get(); }
 
     public string Key (string keyId, int pCategory = -1) {
         if (pCategory == -1) {

@@ -778,7 +778,7 @@ public class GameController : MonoBehaviour
     /// <summary>
     /// Игрок вращает Барабан
     /// </summary>
-    public void StepSelectSymbol(int points, bool x2, int wonCar = -1)
+    public void StepSelectSymbol(int points, bool x2 = false, int wonCar = -1)
     {
         ResetStepTime();
         Storage.state = UserDataManager.State.SaySymbol;

@@ -9,7 +9,6 @@ using Firebase.Database;
 using Firebase.Unity.Editor;
 using GooglePlayGames;
 using GooglePlayGames.BasicApi;
-using GooglePlayGames.BasicApi.Events;
 using GooglePlayGames.BasicApi.Multiplayer;
 using GooglePlayGames.BasicApi.SavedGame;
 using UnityEngine;
@@ -60,6 +59,7 @@ public class GooglePlayManager : RealTimeMultiplayerListener
 		}
 		return _instance;
 	}
+	public static GooglePlayManager Instance() { return get(); }
 	
 	public void Init()
 	{
@@ -1823,7 +1823,7 @@ public class GooglePlayManager : RealTimeMultiplayerListener
 			
 			Lock();
 			
-			if ( OnlineManager.get().InitPlayer( senderId, avatar, points, name ) )
+			if ( OnlineManager.get().InitPlayer( senderId, avatar, name, points ) )
 			{
 				GameController.Instance.PlayersInit();
 			}

@@ -1,6 +1,5 @@
 using DG.Tweening;
 using UnityEngine;
-using Appodeal.Demo.BannersSample;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;

@@ -1,4 +1,3 @@
-using Gley.MonetizationSystem.Internal;
 using System;
 using UnityEngine;
 
@@ -28,6 +27,7 @@ public class MPManager : BaseUserDataManager
         }
         return _instance;
     }
+    public static MPManager Instance() { return get(); }
 
     void BaseInit()
     {

@@ -32,6 +32,7 @@ public class OnlineManager : BaseUserDataManager {
         }
         return _instance;
     }
+    public static OnlineManager Instance() { return get(); }
 
     /// <summary>
     /// -1 means the current category. Example: Key("om_state") with category 2 gives "om_state_2".

@@ -3,7 +3,6 @@ using DG.Tweening;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
 using Firebase.Database;
-using SimpleFirebaseUnity;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -19,6 +19,7 @@ public class UserDataManager : BaseUserDataManager
 
     public enum State
     {
+        SuperFinalPrepare = SelectingPrizes,
         NULL = -1,
         NoActions,
         RollWheel,
@@ -82,6 +83,7 @@ public class UserDataManager : BaseUserDataManager
         }
         return _instance;
     }
+    public static UserDataManager Instance() { return get(); }
     
     /// <summary>
     /// Builds a per-category key, for example Key("state") with category 2 gives "state_2". Passing
