@@ -9,6 +9,8 @@ using UnityEngine.EventSystems;
 public class CameraController : MonoBehaviour
 {
 	public float moveDuration = 1f;
+	// ценник комнаты: его заполняет выбранный объект, а показывается он по прилете камеры
+	public PriceTagUI priceTag;
 
 	private Vector3 basePosition;
 	private Tween moving;
@@ -20,7 +22,7 @@ public class CameraController : MonoBehaviour
 
 	/// <summary>
 	/// Подлет камеры к объекту: zoom - какая доля пути от объекта до исходной точки камеры
-	/// остается (0.5 - вдвое ближе). slow - подлет вдвое медленнее.
+	/// остается (0.5 - вдвое ближе). slow - подлет вдвое медленнее (к размещаемому призу, без ценника).
 	/// </summary>
 	public void MoveToGameObject(Transform target, float zoom, TweenCallback onComplete, bool slow)
 	{
@@ -32,6 +34,10 @@ public class CameraController : MonoBehaviour
 		moving = transform.DOMove(position, slow ? moveDuration * 2 : moveDuration).OnComplete(() =>
 		{
 			moving = null;
+			if (!slow && priceTag != null)
+			{
+				priceTag.Show();
+			}
 			if (onComplete != null)
 			{
 				onComplete();

@@ -677,7 +677,9 @@ public class GooglePlayManager : RealTimeMultiplayerListener
 		cheatersRef = db.Child("cheaters").Child( firebaseUserId );
 		roomsRef = db.Child("rooms");
 
+		FOPlayersInit playersInit = FOM().playersInit;
 		firebaseOnlineManager = new FirebaseOnlineManager(db);
+		firebaseOnlineManager.playersInit = playersInit;
 		
 		UserDataManager.get();
 		
@@ -1470,7 +1472,7 @@ public class GooglePlayManager : RealTimeMultiplayerListener
 
 			int hash = participant.ParticipantId.GetHashCode();
 				
-			if ( hash > minHash )
+			if ( hostId == null || string.CompareOrdinal( participant.ParticipantId, hostId ) > 0 )
 			{
 				minHash = hash;
 				hostId = participant.ParticipantId;

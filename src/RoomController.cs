@@ -67,7 +67,7 @@ public class RoomController : MonoBehaviour {
 	private RoomPrizeItemList[] rows;
 
 	private string[] POST_LINKS = new string[] {
-		"https://share.example/room1",  "https://share.example/room2", "https://share.example/room3", "https://share.example/room4", "https://share.example/room5", "https://share.example/room6", "https://share.example/room7"
+		"https://share.example/room1",  "https://share.example/room2", "https://share.example/room3", "https://share.example/room4", "https://share.example/room5", "https://share.example/room6", "https://share.example/room7", "https://share.example/room8"
 	};
 
 	//CAMERA OBJECT -------------------------------------------------------------------

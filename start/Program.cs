@@ -14,6 +14,7 @@ using UnityEngine.UI;
 public static class Program
 {
 	static readonly Dictionary<Text, string> shown = new Dictionary<Text, string>();
+	static string lastScene;
 
 	public static int Main(string[] args)
 	{
@@ -40,7 +41,8 @@ public static class Program
 			AppodealManager.Instance.Init();
 			SceneManager.LoadScene(scene);
 		});
-		Frames(1);
+		// the scene loads in the first frame and its scripts start in the second
+		Frames(2);
 		string line;
 		while ((line = Console.ReadLine()) != null)
 		{
@@ -182,7 +184,8 @@ public static class Program
 	{
 		foreach (GameObject root in EngineLoop.RootObjects.ToList())
 			foreach (Transform t in root.GetComponentsInChildren<Transform>())
-				yield return t.gameObject;
+				if (t.gameObject.activeInHierarchy)
+					yield return t.gameObject;
 	}
 
 	static string PathOf(Transform t)
@@ -190,19 +193,32 @@ public static class Program
 		return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 	}
 
+	// a text is printed when it appears or changes; not in the frame a scene was loaded, whose
+	// scripts have not started yet
 	static void PrintTexts()
 	{
+		string scene = SceneManager.GetActiveScene().name;
+		if (scene != lastScene)
+		{
+			lastScene = scene;
+			shown.Clear();
+			return;
+		}
+		HashSet<Text> visible = new HashSet<Text>();
 		foreach (GameObject go in Visible())
 			foreach (Text text in go.GetComponents<Text>())
 			{
 				if (!text.enabled || string.IsNullOrEmpty(text.text))
 					continue;
+				visible.Add(text);
 				string before;
 				if (shown.TryGetValue(text, out before) && before == text.text)
 					continue;
 				shown[text] = text.text;
 				Console.WriteLine(go.name + ": " + text.text.Replace("\n", " "));
 			}
+		foreach (Text text in shown.Keys.Where(t => !visible.Contains(t)).ToList())
+			shown.Remove(text);
 	}
 
 	static void Show()
@@ -211,7 +227,10 @@ public static class Program
 		{
 			Text text = go.GetComponent<Text>();
 			Selectable selectable = go.GetComponent<Selectable>();
-			if (text != null && text.enabled && !string.IsNullOrEmpty(text.text))
+			Slider slider = go.GetComponent<Slider>();
+			if (slider != null)
+				Console.WriteLine("  " + PathOf(go.transform) + " = " + slider.value.ToString(CultureInfo.InvariantCulture));
+			else if (text != null && text.enabled && !string.IsNullOrEmpty(text.text))
 				Console.WriteLine("  " + PathOf(go.transform) + ": \"" + text.text.Replace("\n", " ") + "\"");
 			else if (selectable != null || go.GetComponent<EventTrigger>() != null || go.GetComponent<Collider>() != null)
 				Console.WriteLine("  " + PathOf(go.transform) + (selectable != null && !selectable.interactable ? " [off]" : " [on]"));

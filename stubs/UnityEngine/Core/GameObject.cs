@@ -57,8 +57,13 @@ namespace UnityEngine
 
 		public T AddComponent<T>() where T : Component
 		{
-			if (typeof(Transform).IsAssignableFrom(typeof(T))) return (T)(object)transform;
-			var c = (T)Activator.CreateInstance(typeof(T), true);
+			return (T)AddComponent(typeof(T));
+		}
+
+		public Component AddComponent(Type type)
+		{
+			if (typeof(Transform).IsAssignableFrom(type)) return transform;
+			var c = (Component)Activator.CreateInstance(type, true);
 			Attach(c);
 			MonoBehaviour mb = c as MonoBehaviour;
 			if (mb != null && EngineLoop.Live(this)) EngineLoop.Wake(mb);
@@ -80,15 +85,19 @@ namespace UnityEngine
 
 		public T GetComponentInChildren<T>(bool includeInactive = false)
 		{
-			T[] all = GetComponentsInChildren<T>(includeInactive);
-			return all.Length > 0 ? all[0] : default(T);
+			// the object itself is searched whatever its state (MPlayerEdit looks under a player area it has just hidden)
+			var all = new List<T>(GetComponents<T>());
+			foreach (Transform child in transform.children) child.gameObject.Collect(all, includeInactive);
+			return all.Count > 0 ? all[0] : default(T);
 		}
 
-		// hierarchy pre-order: this object's components, then each child's subtree in child order
+		// hierarchy pre-order: this object's components, then each child's subtree in child order; without
+		// includeInactive only objects active themselves count, so an inactive parent hides nothing below a
+		// search started under it (PlayerController.Start reads its parts while the player is hidden)
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
 		{
 			var list = new List<T>();
-			if (includeInactive || activeInHierarchy) Collect(list, includeInactive);
+			Collect(list, includeInactive);
 			return list.ToArray();
 		}
 

@@ -113,7 +113,7 @@ namespace UnityEngine
 		{
 			for (Type t = s.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
 			{
-				bool engine = t.Assembly == typeof(Object).Assembly;
+				bool engine = t.Namespace != null; // the scripts have no namespace
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					if (f.IsDefined(typeof(NoCloneAttribute), false)) continue;

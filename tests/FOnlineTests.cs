@@ -1,0 +1,328 @@
+// Online through the realtime database and cloud sync (jobs 10 and 13), run from the start as players run
+// them: programs sharing one network folder, each with its own data folder; then the settings and merge rules.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Xml.Linq;
+using Xunit;
+
+public class FOnlineTests
+{
+	// A program driven one command at a time: each command waits for its ">> done", so several programs
+	// can take turns in game time (each advances frames only on its own commands).
+	sealed class Program : IDisposable
+	{
+		readonly Process process;
+		readonly StringBuilder output = new StringBuilder();
+		int done, sent, mark;
+
+		public Program(string data, string net)
+		{
+			ProcessStartInfo info = new ProcessStartInfo("dotnet")
+			{
+				RedirectStandardInput = true,
+				RedirectStandardOutput = true,
+				RedirectStandardError = true,
+				WorkingDirectory = data,
+			};
+			info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Game.dll"));
+			foreach (string option in new[] { "--data", data, "--net", net, "--seed", "1" })
+				info.ArgumentList.Add(option);
+			process = Process.Start(info);
+			process.ErrorDataReceived += (s, e) => { };
+			process.BeginErrorReadLine();
+			process.OutputDataReceived += (s, e) =>
+			{
+				lock (output)
+				{
+					if (e.Data == null)
+						done = int.MaxValue;
+					else
+					{
+						output.AppendLine(e.Data);
+						if (e.Data.StartsWith(">> done:"))
+							done++;
+					}
+					Monitor.PulseAll(output);
+				}
+			};
+			process.BeginOutputReadLine();
+		}
+
+		// runs the commands (a line each; "wait S xN" repeats) and returns what they printed
+		public string Do(string commands)
+		{
+			foreach (string line in Lines(commands))
+			{
+				Send(line);
+				Await();
+			}
+			lock (output)
+			{
+				string text = output.ToString(mark, output.Length - mark);
+				mark = output.Length;
+				return text;
+			}
+		}
+
+		public void Send(string line)
+		{
+			process.StandardInput.WriteLine(line);
+			sent++;
+		}
+
+		public void Await()
+		{
+			lock (output)
+				while (done < sent)
+					if (!Monitor.Wait(output, 30000))
+						throw new TimeoutException("no answer:\n" + output);
+		}
+
+		public string All
+		{
+			get { lock (output) return output.ToString(); }
+		}
+
+		public void Dispose()
+		{
+			if (!process.HasExited)
+			{
+				process.StandardInput.WriteLine("quit");
+				if (!process.WaitForExit(10000))
+					process.Kill(true);
+			}
+		}
+	}
+
+	static IEnumerable<string> Lines(string commands)
+	{
+		foreach (string raw in commands.Split('\n'))
+		{
+			string line = raw.Trim();
+			Match repeat = Regex.Match(line, @"^(wait \S+) x(\d+)$");
+			int times = repeat.Success ? int.Parse(repeat.Groups[2].Value) : 1;
+			for (int i = 0; i < times; i++)
+				if (line.Length > 0)
+					yield return repeat.Success ? repeat.Groups[1].Value : line;
+		}
+	}
+
+	// every program runs its own commands line by line, all at the same time, and all finish a line before the next
+	static void Each(Program[] programs, Func<int, string> commands)
+	{
+		List<string>[] lines = programs.Select((p, i) => Lines(commands(i)).ToList()).ToArray();
+		for (int k = 0; k < lines.Max(l => l.Count); k++)
+		{
+			for (int i = 0; i < programs.Length; i++)
+				if (k < lines[i].Count)
+					programs[i].Send(lines[i][k]);
+			foreach (Program p in programs)
+				p.Await();
+		}
+	}
+
+	static void Each(Program[] programs, string commands)
+	{
+		Each(programs, i => commands);
+	}
+
+	// what a run seeded into the network folder: the database file as the database keeps it
+	static void Seed(string net, string json)
+	{
+		string file = Path.Combine(net, "database.json");
+		JsonObject root = File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)).AsObject() : new JsonObject();
+		foreach (KeyValuePair<string, JsonNode> kv in JsonNode.Parse(json).AsObject().ToList())
+		{
+			JsonNode value = kv.Value;
+			value.Parent?.AsObject().Remove(kv.Key);
+			root[kv.Key] = value;
+		}
+		File.WriteAllText(file, root.ToJsonString());
+	}
+
+	static JsonNode Database(string net)
+	{
+		return JsonNode.Parse(File.ReadAllText(Path.Combine(net, "database.json")));
+	}
+
+	static string UserId(string net)
+	{
+		JsonObject accounts = JsonNode.Parse(File.ReadAllText(Path.Combine(net, "accounts.json"))).AsObject();
+		return (string)accounts.Single().Value["uid"];
+	}
+
+	static string Run(string data, string net, string commands)
+	{
+		using (Program p = new Program(data, net))
+			return p.Do(commands);
+	}
+
+	const string SignIn = "wait 1\nclick ButtonAchievements\nwait 1";
+
+	[Fact]
+	public void SignInMergesNameBalanceAndInventoryByTheirTimesAndWritesLocalChangesBack()
+	{
+		string data = Player.Fresh(), net = Player.Fresh();
+		string first = Run(data, net, SignIn + "\nclick ButtonEditAvatar\nwait 0.5\ntype PlayerName Анна\nclick ButtonOk\nwait 0.5");
+		Assert.Contains("Achievements opened", first);
+		string uid = UserId(net);
+		Assert.Equal("Анна", (string)Database(net)["users"][uid]["name"]);
+
+		// the cloud is newer: its name, avatar, balance and prizes win
+		Seed(net, "{\"users\":{\"" + uid + "\":{\"name\":\"Марина\",\"avatar\":\"0;1;0;0;0&1;0;0;0;0;0\",\"money_balance\":4321,\"money_balance_time\":700000000000000000,"
+			+ "\"inventory\":\"501:1,\",\"prizes_not_installed\":\"501,\",\"inventory_time\":700000000000000000}}}");
+		Run(data, net, SignIn);
+		string menu = Run(data, net, "wait 1\nclick ButtonEditAvatar\nwait 1\nshow");
+		Assert.Contains("PlayerNameText: Марина", menu);
+		Assert.Contains("BadgeCount: 1", menu);
+		for (int i = 1; i <= 4; i++)
+			Assert.Contains("Balance/Digit" + i + ": \"" + i + "\"", menu);
+
+		// the cloud's balance is older and differs: the local one is written back
+		JsonNode user = Database(net)["users"][uid];
+		user["money_balance"] = 5;
+		user["money_balance_time"] = 1;
+		Seed(net, "{\"users\":{\"" + uid + "\":" + user.ToJsonString() + "}}");
+		Run(data, net, SignIn);
+		Assert.Equal(4321, (int)Database(net)["users"][uid]["money_balance"]);
+	}
+
+	// the answer of the question the host drew: its id is the last the host has seen, as the code wrote it to the database
+	static string Answer(string net)
+	{
+		string seen = Database(net)["users"].AsObject().Select(u => (string)u.Value["questions_was2"]).First(q => q != null);
+		string id = seen.TrimEnd(',').Split(',').Last().Split('-').Last();
+		string xml = StringUtils.decrypt(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "xml", "questions2.xml")));
+		return XDocument.Parse(xml).Root.Elements("question").Single(q => (string)q.Attribute("id") == id).Attribute("answer").Value;
+	}
+
+	static string Line(string output, string pattern)
+	{
+		return Regex.Match(output, "^.*" + pattern + ".*$", RegexOptions.Multiline).Value.TrimEnd('\r');
+	}
+
+	[Fact]
+	public void ThreeProgramsMeetInOneRoomAndSeeEachOthersSpinLetterWordAndLeaving()
+	{
+		string net = Player.Fresh();
+		Program[] p = { new Program(Player.Fresh(), net), new Program(Player.Fresh(), net), new Program(Player.Fresh(), net) };
+		try
+		{
+			string[] names = { "Анна", "Борис", "Вера" };
+			Each(p, i => "wait 1\nclick ButtonEditAvatar\ntype PlayerName " + names[i] + "\nclick ButtonOk\nwait 1\nclick ButtonPlay\nwait 1");
+			for (int i = 0; i < 3; i++)
+			{
+				p[i].Do("click ButtonOnlineRooms");
+				Each(p, "wait 0.5 x2");
+			}
+			Each(p, "wait 0.5 x40");
+			string question = Line(p[0].All, "^Question: Тема: ");
+			foreach (Program one in p)
+			{
+				Assert.Contains("Info: Тройка игроков сформирована! Скоро начнется игра.", one.All);
+				for (int i = 0; i < 3; i++)
+					Assert.Contains("Name" + (i + 1) + ": " + names[i], one.All);
+				Assert.Contains(question, one.All);
+			}
+
+			// Anna spins and names the first letter, then types a wrong word: every program sees it
+			string answer = Answer(net);
+			char letter = answer[0];
+			p[0].Do("press Wheel");
+			Each(p, "wait 0.5 x20");
+			p[0].Do("click Grid/" + letter + "\nclick ButtonOk");
+			Each(p, "wait 0.5 x24");
+			string word = new string(answer.Select(c => c == letter ? c : 'Ы').ToArray());
+			p[0].Do("click ButtonAnswer\nwait 0.5\n" + string.Concat(answer.Where(c => c != letter).Select(c => "click Grid/Ы\n")) + "click ButtonOk");
+			Each(p, "wait 0.5 x30");
+			string sector = Line(p[0].All, "Анна.*азывайте букву!");
+			Assert.NotEqual("", sector);
+			foreach (Program other in p.Skip(1))
+			{
+				Assert.Contains(sector, other.All);
+				Assert.Contains("Says1: Буква «" + letter + "»!", other.All);
+				Assert.Contains("Letter: " + letter, other.All);
+				Assert.Contains("Says1: " + word, other.All);
+			}
+			Assert.Contains("К сожалению, это неправильный ответ. Вы выбываете из игры.", p[0].All);
+
+			// Boris spins next; Vera leaves, counting a loss, and Boris sees her go
+			int mark = p[1].All.Length;
+			p[1].Do("press Wheel");
+			Each(p, "wait 0.5 x30");
+			string borisSector = Line(p[1].All.Substring(mark), "^Leader: ");
+			p[2].Do("click ButtonExit");
+			Assert.Contains("ConfirmMessage: Хотите покинуть игру? Вам будет засчитано поражение.", p[2].All);
+			p[2].Do("click ButtonYes");
+			Each(p, "wait 0.5 x4");
+			Assert.NotEqual("", borisSector);
+			Assert.Contains(borisSector, p[2].All);
+			Assert.Contains("Toast: Вера покинул игру.", p[1].All);
+			string vera = p[2].All;
+			Assert.Contains("PlayerNameText: Вера", vera.Substring(vera.LastIndexOf("click ButtonYes")));
+		}
+		finally
+		{
+			foreach (Program one in p)
+				one.Dispose();
+		}
+	}
+
+	// alone: spins, names the answer's first letter, then types the rest of the word
+	static string WinAgainstBots(Program p, string net)
+	{
+		string answer = Answer(net);
+		char letter = answer[0];
+		return p.Do("press Wheel\nwait 15\nclick Grid/" + letter + "\nclick ButtonOk\nwait 12\nclick ButtonAnswer\nwait 0.5\n"
+			+ string.Concat(answer.Where(c => c != letter).Select(c => "click Grid/" + c + "\n")) + "click ButtonOk\nwait 15");
+	}
+
+	const string OnlineWithBots = "click ButtonPlay\nwait 1\nclick ButtonOnlineRooms\nwait 3\nwait 22";
+	const string Leave = "click ButtonExit\nclick ButtonYes\nwait 1";
+
+	[Fact]
+	public void AloneThePlayerGetsBotsAfterTheSettingsWaitAndALeftGameIsOfferedBackForAVideo()
+	{
+		string net = Player.Fresh();
+		Seed(net, "{\"settings\":{\"secondsWaitForBots\":5}}");
+		using (Program p = new Program(Player.Fresh(), net))
+		{
+			string waiting = p.Do("wait 1\nclick ButtonPlay\nwait 1\nclick ButtonOnlineRooms\nwait 3");
+			Assert.Contains("Info: Формирование тройки игроков...", waiting);
+			Assert.DoesNotContain("Тройка игроков сформирована", waiting);
+			string bots = p.Do("wait 22");
+			Assert.Contains("Info: Тройка игроков сформирована! Скоро начнется игра.", bots);
+			Assert.Matches("Name2: \\S+\\s+Name3: \\S+", bots);
+			Assert.Contains("Question: Тема: ", bots);
+
+			string won = WinAgainstBots(p, net);
+			Assert.Contains("WinTitle: Раунд выигран!", won);
+			string points = Regex.Match(won, "WinMessage: Очки: (\\d+)").Groups[1].Value;
+			Assert.NotEqual("0", points);
+			string kept = "(2 РАУНД, " + points + " очков)";
+			Assert.Contains("Info: " + kept, p.Do("click ButtonMenu\nwait 10\nclick ButtonPlay\nwait 1"));
+
+			// leaving the next game loses the round; the menu offers it back for a video
+			string offer = p.Do("click ButtonOnlineRooms\nwait 3\nwait 22\n" + Leave);
+			Assert.Contains("Message: Вам засчитан проигрыш в онлайн игре. Желаете восстановить(2 РАУНД " + points + " очков) за просмотр видео-рекламы?", offer);
+			string accepted = p.Do("click ButtonYes\nwait 1\nclick ButtonPlay\nwait 1");
+			Assert.Contains("Ad: rewarded video shown", accepted);
+			Assert.Contains("Toast: Раунд и очки восстановлены!", accepted);
+			Assert.Contains("Info: " + kept, accepted);
+
+			// declined, the round and points are gone
+			string declined = p.Do("click ButtonOnlineRooms\nwait 3\nwait 22\n" + Leave + "\nclick ButtonNo\nwait 1\nclick ButtonPlay\nwait 1");
+			Assert.Contains("Message: Вам засчитан проигрыш", declined);
+			Assert.DoesNotContain("Ad: rewarded video shown", declined);
+			Assert.EndsWith("Info: (1 РАУНД)", Regex.Replace(declined, "\\s*>> done: .*", "").TrimEnd());
+		}
+	}
+}
