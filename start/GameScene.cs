@@ -11,7 +11,7 @@ using UnityEngine.UI;
 
 public static partial class Scenes
 {
-	const string Letters = "АБВГДЕЖЗИЙКЛМНОПРСТУФХЦЧШЩЪЫЬЭЮЯ";
+	const string NotebookLetters = "АБВГДЕЖЗИЙКЛМНОПРСТУФХЦЧШЩЪЫЬЭЮЯ";
 
 	[ModuleInitializer]
 	internal static void RegisterGame()
@@ -50,7 +50,7 @@ public static partial class Scenes
 		game.backgroundImage = Make.Image("Background", ui).GetComponent<RectTransform>();
 		game.backgroundImage.sizeDelta = new Vector2(1920, 1080);
 		game.panelUI = Make.Obj("PanelUI", ui);
-		Slide(game.panelUI, "", new Vector3(0, 400, 0), 0.5f);
+		PlayedTween(game.panelUI, "", new Vector3(0, 400, 0), 0.5f);
 		Transform panel = game.panelUI.transform;
 		game.questionText = Make.Text("Question", panel);
 		game.buttonSayAnswer = Make.Button("ButtonAnswer", panel);
@@ -61,22 +61,31 @@ public static partial class Scenes
 			Make.Text("Money" + place, money, "0");
 		Make.Obj<RoundInfo>("Round", panel).gameObject.AddComponent<Text>();
 		game.bloknot = BuildBloknot(ui);
-		BuildWindows(ui);
+		BuildGameWindows(ui);
 		game.blocker = Make.Image("Blocker", ui).gameObject;
 
-		game.prizes = Prizes(102, 113, 122, 132, 133, 142, 152, 162, 172);
-		game.prizesForSectorPrize = Prizes(101, 111, 112, 121, 131, 141, 151, 161, 171);
-		game.prizesOnline = Prizes(202, 212, 222, 232, 242, 252, 262, 272);
-		game.prizesForSectorPrizeOnline = Prizes(201, 211, 221, 231, 241, 251, 261, 271);
+		game.prizes = PrizeList(102, 113, 122, 132, 133, 142, 152, 162, 172);
+		game.prizesForSectorPrize = PrizeList(101, 111, 112, 121, 131, 141, 151, 161, 171);
+		game.prizesOnline = PrizeList(202, 212, 222, 232, 242, 252, 262, 272);
+		game.prizesForSectorPrizeOnline = PrizeList(201, 211, 221, 231, 241, 251, 261, 271);
 		game.prizesHelloween = new PrizeData[0];
 
-		ScreenNames names = game.gameObject.AddComponent<ScreenNames>();
+		GameScreenNames names = game.gameObject.AddComponent<GameScreenNames>();
 		names.board = tablo.transform;
 		names.notebook = game.bloknot.panelGrid;
 		names.prizeRows = game.canvasUI.GetComponentInChildren<SelectPrizesWindow>(true).content;
+
+		// the super game's prizes in the studio come in faded out; the wheel's prize labels and the prizes are read out
+		prizesArea.prizeItemPrefab.color = new Color(1, 1, 1, 0);
+		Make.Text("StudioPrize", prizesArea.prizeItemPrefab.transform);
+		FinalScreenTexts finalTexts = game.gameObject.AddComponent<FinalScreenTexts>();
+		finalTexts.wheel = game.GetComponentInChildren<Baraban>(true).barabanTransform;
+		foreach (WheelPrize label in finalTexts.wheel.GetComponentsInChildren<WheelPrize>(true))
+			label.gameObject.AddComponent<Text>();
+		finalTexts.studio = prizesArea.transform;
 	}
 
-	static PrizeData[] Prizes(params int[] ids)
+	static PrizeData[] PrizeList(params int[] ids)
 	{
 		PrizeData[] prizes = new PrizeData[ids.Length];
 		for (int i = 0; i < ids.Length; i++)
@@ -85,7 +94,7 @@ public static partial class Scenes
 	}
 
 	// a tween set in the inspector, played by the scripts (back and forth, so never killed)
-	static DOTweenAnimation Slide(GameObject go, string id, Vector3 to, float duration)
+	static DOTweenAnimation PlayedTween(GameObject go, string id, Vector3 to, float duration)
 	{
 		DOTweenAnimation tween = go.AddComponent<DOTweenAnimation>();
 		tween.id = id;
@@ -98,10 +107,10 @@ public static partial class Scenes
 	}
 
 	// a button whose caption the scripts set; the caption's name says what it is
-	static Button Captioned(string name, Transform parent, string caption, string value = "")
+	static Button CaptionedButton(string name, Transform parent, string caption)
 	{
 		Button button = Make.Button(name, parent);
-		Make.Text(caption, button.transform, value);
+		Make.Text(caption, button.transform);
 		return button;
 	}
 
@@ -118,6 +127,8 @@ public static partial class Scenes
 		{
 			GameObject host = leader.leaderPrefabs[i] = Make.Prefab(outfits[i]);
 			host.AddComponent<Animator>().stateName = "idle";
+			// the outfit the host wears (the seasonal settings choose it), named on the screen
+			Make.Text("Outfit", host.transform, outfits[i]);
 			if (i == 0)
 			{
 				GameObject hat = Make.Obj("Hat", host.transform, false);
@@ -151,9 +162,9 @@ public static partial class Scenes
 		Text name = Make.Text("Name" + i, panel.transform);
 		panel.bubble = Make.Obj("Bubble", panel.transform);
 		Make.Obj<CanvasGroup>("Says" + i, panel.bubble.transform).gameObject.AddComponent<Text>();
-		Button left = Captioned("ButtonLeft", panel.transform, "Left");
+		Button left = CaptionedButton("ButtonLeft", panel.transform, "Left");
 		Make.Text("LeftSum", left.transform);
-		Button right = Captioned("ButtonRight", panel.transform, "Right");
+		Button right = CaptionedButton("ButtonRight", panel.transform, "Right");
 		Make.Text("RightSum", right.transform);
 		PlayerTimer timer = Make.Obj<PlayerTimer>("Timer", panel.transform);
 		Make.Text("Seconds" + i, timer.transform);
@@ -169,15 +180,16 @@ public static partial class Scenes
 		Baraban baraban = Make.Obj<Baraban>("Wheel", parent);
 		baraban.gameObject.AddComponent<EventTrigger>();
 		baraban.barabanTransform = Make.Obj("Disk", baraban.transform).GetComponent<RectTransform>();
-		WheelPrizes(baraban.barabanTransform);
+		WheelPrizeLabels(baraban.barabanTransform);
 		baraban.zoomBaraban = Make.Obj<ZoomBaraban>("ZoomWheel", baraban.transform);
 		baraban.zoomBaraban.zoomBaraban = Make.Obj("ZoomDisk", baraban.zoomBaraban.transform).GetComponent<RectTransform>();
-		WheelPrizes(baraban.zoomBaraban.zoomBaraban);
+		WheelPrizeLabels(baraban.zoomBaraban.zoomBaraban);
 		baraban.dropdownCheat = Make.Obj<Dropdown>("CheatDropdown", baraban.transform);
 		baraban.leaderSpeechDropdown = Make.Obj<Dropdown>("VoiceDropdown", baraban.transform);
-		Text caption = baraban.leaderSpeechDropdown.captionText = Make.Text("Voice", baraban.leaderSpeechDropdown.transform, "Голос 1");
-		object voices = typeof(AudioManager).GetField("leaders", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(audio);
-		for (int i = 1; i <= ((LeaderSoundsData[])voices).Length; i++)
+		baraban.leaderSpeechDropdown.captionText = Make.Text("Voice", baraban.leaderSpeechDropdown.transform, "Голос 1");
+		// one choice per voice the audio manager holds
+		LeaderSoundsData[] voices = (LeaderSoundsData[])typeof(AudioManager).GetField("leaders", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(audio);
+		for (int i = 1; i <= voices.Length; i++)
 			baraban.leaderSpeechDropdown.options.Add(new Dropdown.OptionData("Голос " + i));
 		baraban.hand = Make.Obj<DOTweenPath>("Hand", baraban.transform, false);
 		baraban.hand.gameObject.AddComponent<CanvasGroup>().alpha = 0;
@@ -190,7 +202,7 @@ public static partial class Scenes
 	}
 
 	// the eight super game prize labels on a wheel
-	static void WheelPrizes(Transform disk)
+	static void WheelPrizeLabels(Transform disk)
 	{
 		for (int i = 1; i <= 8; i++)
 		{
@@ -210,13 +222,13 @@ public static partial class Scenes
 		{
 			Box box = Make.Obj<Box>(side, podnos.transform);
 			box.gameObject.AddComponent<EventTrigger>();
-			box.boxTop = Faded("Lid", box.transform, 100);
-			box.money = Faded("Money", box.transform, 80);
+			box.boxTop = FadingPart("Lid", box.transform, 100);
+			box.money = FadingPart("Money", box.transform, 80);
 		}
 
 		PrizeBox prizeBox = Make.Obj<PrizeBox>("PrizeBox", podnos.transform);
-		prizeBox.boxTop = Faded("Lid", prizeBox.transform, 60);
-		prizeBox.boxFront = Faded("Front", prizeBox.transform, 200);
+		prizeBox.boxTop = FadingPart("Lid", prizeBox.transform, 60);
+		prizeBox.boxFront = FadingPart("Front", prizeBox.transform, 200);
 		// the money-or-prize choice is made on the player's score panel, which takes over these buttons
 		prizeBox.panelMoneyAmount = Make.Obj("MoneyAmount", prizeBox.transform, false).GetComponent<RectTransform>();
 		prizeBox.buttonMoney = Make.Button("ButtonMoney", prizeBox.panelMoneyAmount);
@@ -237,18 +249,18 @@ public static partial class Scenes
 		keys.keyOnCar = Make.Image("KeyOnCar", keys.car.transform);
 		keys.keyOnCar.gameObject.AddComponent<CanvasGroup>().alpha = 0;
 		keys.particles = new[] { Make.Obj<ParticleSystem>("Fireworks1", stand.transform), Make.Obj<ParticleSystem>("Fireworks2", stand.transform) };
-		keys.carPrize = CarPrize("CarPrize", keys.car3D.transform, 501);
-		keys.carPrizeOnline = CarPrize("CarPrizeOnline", keys.car3D.transform, 502);
+		keys.carPrize = BuildCar("CarPrize", keys.car3D.transform, 501);
+		keys.carPrizeOnline = BuildCar("CarPrizeOnline", keys.car3D.transform, 502);
 	}
 
-	static RectTransform Faded(string name, Transform parent, float height)
+	static RectTransform FadingPart(string name, Transform parent, float height)
 	{
 		RectTransform rt = Make.Obj<CanvasGroup>(name, parent).GetComponent<RectTransform>();
 		rt.sizeDelta = new Vector2(height, height);
 		return rt;
 	}
 
-	static CarPrize CarPrize(string name, Transform parent, int prizeId)
+	static CarPrize BuildCar(string name, Transform parent, int prizeId)
 	{
 		CarPrize car = Make.Obj<CarPrize>(name, parent);
 		car.carPrizeData = Resources.Load<PrizeData>("prizes/" + prizeId);
@@ -273,9 +285,9 @@ public static partial class Scenes
 	{
 		Bloknot bloknot = Make.Obj<Bloknot>("Bloknot", parent, false);
 		bloknot.gameObject.AddComponent<CanvasGroup>();
-		Slide(bloknot.gameObject, "hide", new Vector3(0, -900, 0), 0.1f);
-		Slide(bloknot.gameObject, "show1", new Vector3(0, -250, 0), 0.3f);
-		Slide(bloknot.gameObject, "show2", new Vector3(0, -350, 0), 0.3f);
+		PlayedTween(bloknot.gameObject, "hide", new Vector3(0, -900, 0), 0.1f);
+		PlayedTween(bloknot.gameObject, "show1", new Vector3(0, -250, 0), 0.3f);
+		PlayedTween(bloknot.gameObject, "show2", new Vector3(0, -350, 0), 0.3f);
 		GameObject cell = Make.Prefab("LetterCell");
 		cell.AddComponent<Image>();
 		cell.AddComponent<CanvasGroup>();
@@ -298,21 +310,21 @@ public static partial class Scenes
 	}
 
 	// the confirm window comes before the win window, which is one too
-	static void BuildWindows(Transform ui)
+	static void BuildGameWindows(Transform ui)
 	{
 		ConfirmWindow confirm = Make.Obj<ConfirmWindow>("ConfirmWindow", ui, false);
 		confirm.title = Make.Text("ConfirmTitle", confirm.transform);
 		confirm.message = Make.Text("ConfirmMessage", confirm.transform);
-		confirm.button1 = Captioned("ButtonYes", confirm.transform, "Yes");
-		confirm.button2 = Captioned("ButtonNo", confirm.transform, "No");
+		confirm.button1 = CaptionedButton("ButtonYes", confirm.transform, "Yes");
+		confirm.button2 = CaptionedButton("ButtonNo", confirm.transform, "No");
 
 		WinWindow win = Make.Obj<WinWindow>("WinWindow", ui, false);
 		win.title = Make.Text("WinTitle", win.transform);
 		win.message = Make.Text("WinMessage", win.transform);
 		win.roundText = Make.Text("WinRound", win.transform);
-		win.button1 = Captioned("ButtonMenu", win.transform, "Menu");
-		win.button2 = Captioned("ButtonNext", win.transform, "Next");
-		win.buttonVideo = Captioned("ButtonVideo", win.transform, "Video");
+		win.button1 = CaptionedButton("ButtonMenu", win.transform, "Menu");
+		win.button2 = CaptionedButton("ButtonNext", win.transform, "Next");
+		win.buttonVideo = CaptionedButton("ButtonVideo", win.transform, "Video");
 
 		SelectPrizesWindow select = Make.Obj<SelectPrizesWindow>("SelectPrizesWindow", ui, false);
 		select.pointsText = Make.Text("PointsLeft", select.transform);
@@ -338,7 +350,7 @@ public static partial class Scenes
 
 	// Names what the player taps as the screen shows it: the notebook's cells by their letters, the board's
 	// cells by their place, the prize list's rows by their prize.
-	class ScreenNames : MonoBehaviour
+	class GameScreenNames : MonoBehaviour
 	{
 		public Transform board, notebook, prizeRows;
 
@@ -346,10 +358,32 @@ public static partial class Scenes
 		{
 			foreach (TabloCell cell in board.GetComponentsInChildren<TabloCell>(true))
 				cell.name = "Cell" + (cell.indexInAnswer + 1);
-			for (int i = 0; i < notebook.childCount && i < Letters.Length; i++)
-				notebook.GetChild(i).name = Letters[i].ToString();
+			for (int i = 0; i < notebook.childCount && i < NotebookLetters.Length; i++)
+				notebook.GetChild(i).name = NotebookLetters[i].ToString();
 			foreach (PrizeListItem row in prizeRows.GetComponentsInChildren<PrizeListItem>(true))
 				row.name = "Prize" + row.id;
+		}
+	}
+
+	// The screen as text for what the super game shows in pictures: the wheel's prize labels (in the
+	// rich-text component, copied into a text beside it) and the prizes brought into the studio, named
+	// once they have faded in.
+	class FinalScreenTexts : MonoBehaviour
+	{
+		public Transform wheel, studio;
+
+		void LateUpdate()
+		{
+			foreach (WheelPrize label in wheel.GetComponentsInChildren<WheelPrize>())
+				label.GetComponent<Text>().text = label.GetComponentInChildren<TextMeshProUGUI>(true).text;
+			foreach (Image prize in studio.GetComponentsInChildren<Image>())
+			{
+				string shown = "";
+				foreach (PrizeData data in PrizeDataStorage.Instance.prizesMap.Values)
+					if (data.image == prize.sprite && prize.color.a > 0.5f)
+						shown = data.itemName;
+				prize.GetComponentInChildren<Text>().text = shown;
+			}
 		}
 	}
 }

@@ -123,7 +123,11 @@ public static class Program
 			return () => button.onClick.Invoke();
 		}
 		if (toggle != null)
+		{
+			if (!toggle.interactable)
+				throw new Exception(go.name + " is not interactable");
 			return () => toggle.isOn = !toggle.isOn;
+		}
 		if (go.GetComponent<EventTrigger>() != null)
 			return Trigger(go, EventTriggerType.PointerClick);
 		Collider collider = go.GetComponent<Collider>();

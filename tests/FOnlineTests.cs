@@ -178,13 +178,16 @@ public class FOnlineTests
 
 		// the cloud is newer: its name, avatar, balance and prizes win
 		Seed(net, "{\"users\":{\"" + uid + "\":{\"name\":\"Марина\",\"avatar\":\"0;1;0;0;0&1;0;0;0;0;0\",\"money_balance\":4321,\"money_balance_time\":700000000000000000,"
-			+ "\"inventory\":\"501:1,\",\"prizes_not_installed\":\"501,\",\"inventory_time\":700000000000000000}}}");
+			+ "\"inventory\":\"501:1,\",\"prizes_not_installed\":\"501,\",\"inventory_time\":700000000000000000,"
+			+ "\"questions_was2\":\"2001-2029,\",\"questions_was_time\":700000000000000000}}}");
 		Run(data, net, SignIn);
-		string menu = Run(data, net, "wait 1\nclick ButtonEditAvatar\nwait 1\nshow");
+		string menu = Run(data, net, "wait 1\nclick ButtonEditAvatar\nwait 1\nshow\nclick ButtonClose\nwait 1\nclick ButtonPlay\nwait 1\nclick ButtonSingle\nwait 12");
 		Assert.Contains("PlayerNameText: Марина", menu);
 		Assert.Contains("BadgeCount: 1", menu);
 		for (int i = 1; i <= 4; i++)
 			Assert.Contains("Balance/Digit" + i + ": \"" + i + "\"", menu);
+		// every question but the last was seen on another device
+		Assert.Contains("Question: Крупнейшая по площади страна Южной Америки", menu);
 
 		// the cloud's balance is older and differs: the local one is written back
 		JsonNode user = Database(net)["users"][uid];
@@ -223,7 +226,7 @@ public class FOnlineTests
 				p[i].Do("click ButtonOnlineRooms");
 				Each(p, "wait 0.5 x2");
 			}
-			Each(p, "wait 0.5 x40");
+			Each(p, "wait 0.5 x34");
 			string question = Line(p[0].All, "^Question: Тема: ");
 			foreach (Program one in p)
 			{
@@ -237,12 +240,13 @@ public class FOnlineTests
 			string answer = Answer(net);
 			char letter = answer[0];
 			p[0].Do("press Wheel");
-			Each(p, "wait 0.5 x20");
+			Each(p, "wait 0.5 x21");
 			p[0].Do("click Grid/" + letter + "\nclick ButtonOk");
-			Each(p, "wait 0.5 x24");
+			Each(p, "wait 0.5 x14");
 			string word = new string(answer.Select(c => c == letter ? c : 'Ы').ToArray());
 			p[0].Do("click ButtonAnswer\nwait 0.5\n" + string.Concat(answer.Where(c => c != letter).Select(c => "click Grid/Ы\n")) + "click ButtonOk");
-			Each(p, "wait 0.5 x30");
+			// Boris spins once the host has finished asking him (a spin during the speech leaves him deaf to the others until his next turn)
+			Each(p, "wait 0.5 x18");
 			string sector = Line(p[0].All, "Анна.*азывайте букву!");
 			Assert.NotEqual("", sector);
 			foreach (Program other in p.Skip(1))
@@ -257,12 +261,12 @@ public class FOnlineTests
 			// Boris spins next; Vera leaves, counting a loss, and Boris sees her go
 			int mark = p[1].All.Length;
 			p[1].Do("press Wheel");
-			Each(p, "wait 0.5 x30");
+			Each(p, "wait 0.5 x18");
 			string borisSector = Line(p[1].All.Substring(mark), "^Leader: ");
 			p[2].Do("click ButtonExit");
 			Assert.Contains("ConfirmMessage: Хотите покинуть игру? Вам будет засчитано поражение.", p[2].All);
 			p[2].Do("click ButtonYes");
-			Each(p, "wait 0.5 x4");
+			Each(p, "wait 0.5 x2");
 			Assert.NotEqual("", borisSector);
 			Assert.Contains(borisSector, p[2].All);
 			Assert.Contains("Toast: Вера покинул игру.", p[1].All);
@@ -285,14 +289,13 @@ public class FOnlineTests
 			+ string.Concat(answer.Where(c => c != letter).Select(c => "click Grid/" + c + "\n")) + "click ButtonOk\nwait 15");
 	}
 
-	const string OnlineWithBots = "click ButtonPlay\nwait 1\nclick ButtonOnlineRooms\nwait 3\nwait 22";
 	const string Leave = "click ButtonExit\nclick ButtonYes\nwait 1";
 
 	[Fact]
 	public void AloneThePlayerGetsBotsAfterTheSettingsWaitAndALeftGameIsOfferedBackForAVideo()
 	{
 		string net = Player.Fresh();
-		Seed(net, "{\"settings\":{\"secondsWaitForBots\":5}}");
+		Seed(net, "{\"settings\":{\"secondsWaitForBots\":5,\"rewardVideoMoneyAmount\":4500,\"helloween2018\":true}}");
 		using (Program p = new Program(Player.Fresh(), net))
 		{
 			string waiting = p.Do("wait 1\nclick ButtonPlay\nwait 1\nclick ButtonOnlineRooms\nwait 3");
@@ -302,9 +305,11 @@ public class FOnlineTests
 			Assert.Contains("Info: Тройка игроков сформирована! Скоро начнется игра.", bots);
 			Assert.Matches("Name2: \\S+\\s+Name3: \\S+", bots);
 			Assert.Contains("Question: Тема: ", bots);
+			Assert.Contains("Outfit: HostHalloween", bots);
 
 			string won = WinAgainstBots(p, net);
 			Assert.Contains("WinTitle: Раунд выигран!", won);
+			Assert.Contains("Video: +4500 руб. за видео", won);
 			string points = Regex.Match(won, "WinMessage: Очки: (\\d+)").Groups[1].Value;
 			Assert.NotEqual("0", points);
 			string kept = "(2 РАУНД, " + points + " очков)";
@@ -322,7 +327,40 @@ public class FOnlineTests
 			string declined = p.Do("click ButtonOnlineRooms\nwait 3\nwait 22\n" + Leave + "\nclick ButtonNo\nwait 1\nclick ButtonPlay\nwait 1");
 			Assert.Contains("Message: Вам засчитан проигрыш", declined);
 			Assert.DoesNotContain("Ad: rewarded video shown", declined);
-			Assert.EndsWith("Info: (1 РАУНД)", Regex.Replace(declined, "\\s*>> done: .*", "").TrimEnd());
+			Assert.Contains("OnlineRooms: Онлайн-комнаты\nInfo: (1 РАУНД)", declined);
+		}
+	}
+
+	[Fact]
+	public void WithAdsSwitchedOffALeftGameLosesItsRoundWithoutAnOffer()
+	{
+		string net = Player.Fresh();
+		Seed(net, "{\"settings\":{\"secondsWaitForBots\":5,\"showAd\":false}}");
+		using (Program p = new Program(Player.Fresh(), net))
+		{
+			p.Do("wait 1\nclick ButtonPlay\nwait 1\nclick ButtonOnlineRooms\nwait 25");
+			string won = WinAgainstBots(p, net);
+			Assert.Contains("WinTitle: Раунд выигран!", won);
+			Assert.DoesNotContain("за видео", won);
+			string menu = p.Do("click ButtonMenu\nwait 10\nclick ButtonPlay\nwait 1\nclick ButtonOnlineRooms\nwait 25\n" + Leave + "\nclick ButtonPlay\nwait 1");
+			Assert.DoesNotContain("Рекламная пауза", menu);
+			Assert.DoesNotContain("Вам засчитан проигрыш", menu);
+			Assert.Contains("OnlineRooms: Онлайн-комнаты\nInfo: (1 РАУНД)", menu);
+		}
+	}
+
+	[Fact]
+	public void WithNoWaitForBotsSetTheLoneProgramKeepsWaitingAndExitsLeavingTheRoom()
+	{
+		string net = Player.Fresh();
+		using (Program p = new Program(Player.Fresh(), net))
+		{
+			string waiting = p.Do("wait 1\nclick ButtonPlay\nwait 1\nclick ButtonOnlineRooms\nwait 60");
+			Assert.Contains("Player1: Гость", waiting);
+			Assert.DoesNotContain("Тройка игроков сформирована", waiting);
+			Assert.NotNull(Database(net)["rooms"]);
+			Assert.Contains("Play: Играть", p.Do("click ButtonExit\nwait 1"));
+			Assert.Null(Database(net)?["rooms"]);
 		}
 	}
 }

@@ -1,5 +1,11 @@
 // Online through the real-time multiplayer service: three programs in one room, then the rules it rests on.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
@@ -9,7 +15,114 @@ public class RealtimeTests
 	static RealtimeTests()
 	{
 		HostSettings.DataPath = Player.Fresh();
-		HostSettings.ResourcesPath = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources");
+		HostSettings.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
+	}
+
+	// a program whose commands are answered one at a time, so three of them advance in step
+	sealed class Program : IDisposable
+	{
+		readonly Process process;
+		readonly StringBuilder output = new StringBuilder();
+		int done, sent;
+
+		public Program(string net)
+		{
+			ProcessStartInfo info = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+			foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Game.dll"), "--data", Player.Fresh(), "--net", net, "--seed", "1" })
+				info.ArgumentList.Add(arg);
+			process = Process.Start(info);
+			process.OutputDataReceived += (s, e) =>
+			{
+				lock (output)
+				{
+					output.AppendLine(e.Data);
+					done += e.Data == null ? 1000 : e.Data.StartsWith(">> done:") ? 1 : 0;
+					Monitor.PulseAll(output);
+				}
+			};
+			process.BeginOutputReadLine();
+		}
+
+		public void Send(string line)
+		{
+			process.StandardInput.WriteLine(line);
+			sent++;
+		}
+
+		public void Await()
+		{
+			lock (output)
+				while (done < sent)
+					if (!Monitor.Wait(output, 30000))
+						throw new TimeoutException(output.ToString());
+		}
+
+		public string Output
+		{
+			get { lock (output) return output.ToString(); }
+		}
+
+		public void Dispose()
+		{
+			process.StandardInput.Close();
+			if (!process.WaitForExit(10000))
+				process.Kill(true);
+		}
+	}
+
+	// each line goes to every program ("-" skips one), and all answer it before the next
+	static void Step(Program[] programs, params string[] lines)
+	{
+		foreach (string line in lines)
+		{
+			string[] each = line.Split('|');
+			for (int i = 0; i < programs.Length; i++)
+				if (each[each.Length == 1 ? 0 : i] != "-")
+					programs[i].Send(each[each.Length == 1 ? 0 : i]);
+			foreach (Program p in programs)
+				p.Await();
+		}
+	}
+
+	static string[] Waits(int seconds)
+	{
+		return Enumerable.Repeat("wait 1", seconds).ToArray();
+	}
+
+	[Fact]
+	public void ThreeProgramsAreMatchedPlayOneRoomAndTheOthersGoOnWhenOneLeaves()
+	{
+		string net = Player.Fresh();
+		Program[] all = { new Program(net), new Program(net), new Program(net) };
+		try
+		{
+			Step(all, "wait 1", "click ButtonEditAvatar|click ButtonEditAvatar|-", "wait 0.5",
+				"type PlayerName Анна|type PlayerName Гость Борис|-", "click ButtonOk|click ButtonOk|-", "wait 0.5",
+				"click ButtonPlay", "wait 1", "click ButtonOnline|-|-", "-|click ButtonOnline|-", "-|-|click ButtonOnline");
+			Step(all, Waits(11));
+			Step(all, "press Wheel|-|-");
+			Step(all, Waits(8));
+			Step(all, "click ButtonExit|-|-", "click ButtonYes|-|-");
+			Step(all, Waits(4));
+		}
+		finally
+		{
+			foreach (Program p in all)
+				p.Dispose();
+		}
+		foreach (Program p in all)
+		{
+			string output = p.Output;
+			Assert.Contains("Name1: Анна", output);
+			// the second player's name holds a filtered word: the service's name stands instead
+			Assert.Matches("Name2: Player\\d{4}", output);
+			Assert.Contains("Question: Крупнейшая по площади страна Южной Америки", output);
+			Assert.Contains("Leader: 750 очков! Анна, называйте букву!", output);
+		}
+		Assert.Contains("ConfirmMessage: Хотите покинуть игру? Вам будет засчитано поражение.", all[0].Output);
+		Assert.Contains("Play: Играть", all[0].Output.Substring(all[0].Output.IndexOf(">> done: click ButtonYes")));
+		for (int i = 1; i < 3; i++)
+			Assert.Matches(new Regex("Toast: Анна покинул игру\\..*Leader: Player\\d{4}, [^\\n]*вращайте", RegexOptions.Singleline), all[i].Output);
 	}
 
 	static OnlineManager Seats()

@@ -179,7 +179,7 @@ namespace GooglePlayGames.BasicApi.Multiplayer
 					List<string> waiting = Lines(waitFile).FindAll(l => Alive(l.Split('\t')[0]));
 					if (waiting.Count >= minPlayers)
 					{
-						// first come, first placed: ids p_0, p_1, ... in join order
+						// first come, first placed: ids p_0_<room>, p_1_<room>, ... in join order (unique to the room, as the service's are)
 						int n = Math.Min(waiting.Count, maxPlayers);
 						string name = "room_" + waiting[0].Split('\t')[0];
 						Directory.CreateDirectory(Path.Combine(Dir, name));
@@ -187,7 +187,7 @@ namespace GooglePlayGames.BasicApi.Multiplayer
 						for (int i = 0; i < n; i++)
 						{
 							string[] p = waiting[i].Split('\t');
-							roomMembers.Add("p_" + i + "\t" + p[1] + "\t" + p[0]);
+							roomMembers.Add("p_" + i + "_" + name.Substring(5, 6) + "\t" + p[1] + "\t" + p[0]);
 							File.WriteAllText(Path.Combine(Dir, "assign_" + p[0]), name);
 						}
 						File.WriteAllLines(Path.Combine(Dir, name, "members"), roomMembers);
