@@ -24,8 +24,8 @@ public class ConfirmWindow : MonoBehaviour
     {
         title.text = textTitle;
         message.text = textMessage;
-        button1.GetComponentInChildren<Text>(true).text = textButton1;
-        button2.GetComponentInChildren<Text>(true).text = textButton2;
+        button1.GetComponentInChildren<Text>().text = textButton1;
+        button2.GetComponentInChildren<Text>().text = textButton2;
     }
 
     public void SetTitle(string textTitle)

@@ -15,6 +15,7 @@ public static class Program
 {
 	static readonly Dictionary<Text, string> shown = new Dictionary<Text, string>();
 	static string lastScene;
+	static bool paused;
 
 	public static int Main(string[] args)
 	{
@@ -70,13 +71,22 @@ public static class Program
 		string arg = words.Length > 1 ? words[1] : "";
 		string rest = words.Length > 2 ? words[2] : "";
 		Action act;
+		if (paused && words[0] != "resume" && words[0] != "show")
+			throw new Exception("the game is in the background; resume first");
 		switch (words[0])
 		{
 			case "wait": Frames(Mathf.RoundToInt(float.Parse(arg, CultureInfo.InvariantCulture) / EngineLoop.FixedStep)); return;
 			case "show": Show(); return;
 			case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg)); act = () => { }; break;
-			case "pause": act = () => EngineLoop.SendApplicationPause(true); break;
-			case "resume": act = () => EngineLoop.SendApplicationPause(false); break;
+			// a device in the background runs no frames until it is back
+			case "pause":
+				paused = true;
+				EngineLoop.SendApplicationPause(true);
+				return;
+			case "resume":
+				paused = false;
+				act = () => EngineLoop.SendApplicationPause(false);
+				break;
 			case "click": act = Click(Find(arg)); break;
 			case "press": act = Trigger(Find(arg), EventTriggerType.PointerDown); break;
 			case "type":

@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -16,14 +15,14 @@ using Xunit;
 public class FOnlineTests
 {
 	// A program driven one command at a time: each command waits for its ">> done", so several programs
-	// can take turns in game time (each advances frames only on its own commands).
-	sealed class Program : IDisposable
+	// sharing the network folder take turns in game time (each advances frames only on its own commands).
+	sealed class Client : IDisposable
 	{
 		readonly Process process;
 		readonly StringBuilder output = new StringBuilder();
 		int done, sent, mark;
 
-		public Program(string data, string net)
+		public Client(string data, string net)
 		{
 			ProcessStartInfo info = new ProcessStartInfo("dotnet")
 			{
@@ -116,7 +115,7 @@ public class FOnlineTests
 	}
 
 	// every program runs its own commands line by line, all at the same time, and all finish a line before the next
-	static void Each(Program[] programs, Func<int, string> commands)
+	static void Each(Client[] programs, Func<int, string> commands)
 	{
 		List<string>[] lines = programs.Select((p, i) => Lines(commands(i)).ToList()).ToArray();
 		for (int k = 0; k < lines.Max(l => l.Count); k++)
@@ -124,12 +123,12 @@ public class FOnlineTests
 			for (int i = 0; i < programs.Length; i++)
 				if (k < lines[i].Count)
 					programs[i].Send(lines[i][k]);
-			foreach (Program p in programs)
+			foreach (Client p in programs)
 				p.Await();
 		}
 	}
 
-	static void Each(Program[] programs, string commands)
+	static void Each(Client[] programs, string commands)
 	{
 		Each(programs, i => commands);
 	}
@@ -161,14 +160,14 @@ public class FOnlineTests
 
 	static string Run(string data, string net, string commands)
 	{
-		using (Program p = new Program(data, net))
+		using (Client p = new Client(data, net))
 			return p.Do(commands);
 	}
 
 	const string SignIn = "wait 1\nclick ButtonAchievements\nwait 1";
 
 	[Fact]
-	public void SignInMergesNameBalanceAndInventoryByTheirTimesAndWritesLocalChangesBack()
+	public void SignInMergesNameBalanceInventoryAndSeenQuestionsByTheirTimesAndWritesLocalChangesBack()
 	{
 		string data = Player.Fresh(), net = Player.Fresh();
 		string first = Run(data, net, SignIn + "\nclick ButtonEditAvatar\nwait 0.5\ntype PlayerName Анна\nclick ButtonOk\nwait 0.5");
@@ -198,13 +197,24 @@ public class FOnlineTests
 		Assert.Equal(4321, (int)Database(net)["users"][uid]["money_balance"]);
 	}
 
-	// the answer of the question the host drew: its id is the last the host has seen, as the code wrote it to the database
+	static IEnumerable<XElement> Questions()
+	{
+		string xml = StringUtils.decrypt(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "xml", "questions2.xml")));
+		return XDocument.Parse(xml).Root.Elements("question");
+	}
+
+	// the answer of the question the host drew: its id is the one the host has seen, as the code wrote it to the database
 	static string Answer(string net)
 	{
 		string seen = Database(net)["users"].AsObject().Select(u => (string)u.Value["questions_was2"]).First(q => q != null);
-		string id = seen.TrimEnd(',').Split(',').Last().Split('-').Last();
-		string xml = StringUtils.decrypt(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "xml", "questions2.xml")));
-		return XDocument.Parse(xml).Root.Elements("question").Single(q => (string)q.Attribute("id") == id).Attribute("answer").Value;
+		string id = seen.TrimEnd(',');
+		return Questions().Single(q => (string)q.Attribute("id") == id).Attribute("answer").Value;
+	}
+
+	// a notebook letter that no answer holds
+	static char WrongLetter()
+	{
+		return "АБВГДЕЖЗИЙКЛМНОПРСТУФХЦЧШЩЪЫЬЭЮЯ".Last(c => Questions().All(q => !q.Attribute("answer").Value.Contains(c)));
 	}
 
 	static string Line(string output, string pattern)
@@ -216,7 +226,7 @@ public class FOnlineTests
 	public void ThreeProgramsMeetInOneRoomAndSeeEachOthersSpinLetterWordAndLeaving()
 	{
 		string net = Player.Fresh();
-		Program[] p = { new Program(Player.Fresh(), net), new Program(Player.Fresh(), net), new Program(Player.Fresh(), net) };
+		Client[] p = { new Client(Player.Fresh(), net), new Client(Player.Fresh(), net), new Client(Player.Fresh(), net) };
 		try
 		{
 			string[] names = { "Анна", "Борис", "Вера" };
@@ -228,7 +238,7 @@ public class FOnlineTests
 			}
 			Each(p, "wait 0.5 x34");
 			string question = Line(p[0].All, "^Question: Тема: ");
-			foreach (Program one in p)
+			foreach (Client one in p)
 			{
 				Assert.Contains("Info: Тройка игроков сформирована! Скоро начнется игра.", one.All);
 				for (int i = 0; i < 3; i++)
@@ -249,7 +259,7 @@ public class FOnlineTests
 			Each(p, "wait 0.5 x18");
 			string sector = Line(p[0].All, "Анна.*азывайте букву!");
 			Assert.NotEqual("", sector);
-			foreach (Program other in p.Skip(1))
+			foreach (Client other in p.Skip(1))
 			{
 				Assert.Contains(sector, other.All);
 				Assert.Contains("Says1: Буква «" + letter + "»!", other.All);
@@ -275,13 +285,13 @@ public class FOnlineTests
 		}
 		finally
 		{
-			foreach (Program one in p)
+			foreach (Client one in p)
 				one.Dispose();
 		}
 	}
 
 	// alone: spins, names the answer's first letter, then types the rest of the word
-	static string WinAgainstBots(Program p, string net)
+	static string WinAgainstBots(Client p, string net)
 	{
 		string answer = Answer(net);
 		char letter = answer[0];
@@ -296,7 +306,7 @@ public class FOnlineTests
 	{
 		string net = Player.Fresh();
 		Seed(net, "{\"settings\":{\"secondsWaitForBots\":5,\"rewardVideoMoneyAmount\":4500,\"helloween2018\":true}}");
-		using (Program p = new Program(Player.Fresh(), net))
+		using (Client p = new Client(Player.Fresh(), net))
 		{
 			string waiting = p.Do("wait 1\nclick ButtonPlay\nwait 1\nclick ButtonOnlineRooms\nwait 3");
 			Assert.Contains("Info: Формирование тройки игроков...", waiting);
@@ -323,8 +333,12 @@ public class FOnlineTests
 			Assert.Contains("Toast: Раунд и очки восстановлены!", accepted);
 			Assert.Contains("Info: " + kept, accepted);
 
-			// declined, the round and points are gone
-			string declined = p.Do("click ButtonOnlineRooms\nwait 3\nwait 22\n" + Leave + "\nclick ButtonNo\nwait 1\nclick ButtonPlay\nwait 1");
+			// the bots play their turns; then leaving and declining, the round and points are gone
+			string bots2 = p.Do("click ButtonOnlineRooms\nwait 3\nwait 22\npress Wheel\nwait 15\nclick Grid/" + WrongLetter() + "\nclick ButtonOk");
+			for (int i = 0; i < 60 && !Regex.IsMatch(bots2, "Says2: Буква «.»!"); i++)
+				bots2 += p.Do("wait 0.5");
+			Assert.Matches("Says2: Буква «.»!", bots2);
+			string declined = p.Do(Leave + "\nclick ButtonNo\nwait 1\nclick ButtonPlay\nwait 1");
 			Assert.Contains("Message: Вам засчитан проигрыш", declined);
 			Assert.DoesNotContain("Ad: rewarded video shown", declined);
 			Assert.Contains("OnlineRooms: Онлайн-комнаты\nInfo: (1 РАУНД)", declined);
@@ -336,7 +350,7 @@ public class FOnlineTests
 	{
 		string net = Player.Fresh();
 		Seed(net, "{\"settings\":{\"secondsWaitForBots\":5,\"showAd\":false}}");
-		using (Program p = new Program(Player.Fresh(), net))
+		using (Client p = new Client(Player.Fresh(), net))
 		{
 			p.Do("wait 1\nclick ButtonPlay\nwait 1\nclick ButtonOnlineRooms\nwait 25");
 			string won = WinAgainstBots(p, net);
@@ -353,7 +367,7 @@ public class FOnlineTests
 	public void WithNoWaitForBotsSetTheLoneProgramKeepsWaitingAndExitsLeavingTheRoom()
 	{
 		string net = Player.Fresh();
-		using (Program p = new Program(Player.Fresh(), net))
+		using (Client p = new Client(Player.Fresh(), net))
 		{
 			string waiting = p.Do("wait 1\nclick ButtonPlay\nwait 1\nclick ButtonOnlineRooms\nwait 60");
 			Assert.Contains("Player1: Гость", waiting);
