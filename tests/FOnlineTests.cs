@@ -2,105 +2,15 @@
 // them: programs sharing one network folder, each with its own data folder; then the settings and merge rules.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Xml.Linq;
 using Xunit;
 
 public class FOnlineTests
 {
-	// A program driven one command at a time: each command waits for its ">> done", so several programs
-	// sharing the network folder take turns in game time (each advances frames only on its own commands).
-	sealed class Client : IDisposable
-	{
-		readonly Process process;
-		readonly StringBuilder output = new StringBuilder();
-		int done, sent, mark;
-
-		public Client(string data, string net)
-		{
-			ProcessStartInfo info = new ProcessStartInfo("dotnet")
-			{
-				RedirectStandardInput = true,
-				RedirectStandardOutput = true,
-				RedirectStandardError = true,
-				WorkingDirectory = data,
-			};
-			info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Game.dll"));
-			foreach (string option in new[] { "--data", data, "--net", net, "--seed", "1" })
-				info.ArgumentList.Add(option);
-			process = Process.Start(info);
-			process.ErrorDataReceived += (s, e) => { };
-			process.BeginErrorReadLine();
-			process.OutputDataReceived += (s, e) =>
-			{
-				lock (output)
-				{
-					if (e.Data == null)
-						done = int.MaxValue;
-					else
-					{
-						output.AppendLine(e.Data);
-						if (e.Data.StartsWith(">> done:"))
-							done++;
-					}
-					Monitor.PulseAll(output);
-				}
-			};
-			process.BeginOutputReadLine();
-		}
-
-		// runs the commands (a line each; "wait S xN" repeats) and returns what they printed
-		public string Do(string commands)
-		{
-			foreach (string line in Lines(commands))
-			{
-				Send(line);
-				Await();
-			}
-			lock (output)
-			{
-				string text = output.ToString(mark, output.Length - mark);
-				mark = output.Length;
-				return text;
-			}
-		}
-
-		public void Send(string line)
-		{
-			process.StandardInput.WriteLine(line);
-			sent++;
-		}
-
-		public void Await()
-		{
-			lock (output)
-				while (done < sent)
-					if (!Monitor.Wait(output, 30000))
-						throw new TimeoutException("no answer:\n" + output);
-		}
-
-		public string All
-		{
-			get { lock (output) return output.ToString(); }
-		}
-
-		public void Dispose()
-		{
-			if (!process.HasExited)
-			{
-				process.StandardInput.WriteLine("quit");
-				if (!process.WaitForExit(10000))
-					process.Kill(true);
-			}
-		}
-	}
-
 	static IEnumerable<string> Lines(string commands)
 	{
 		foreach (string raw in commands.Split('\n'))
@@ -114,8 +24,17 @@ public class FOnlineTests
 		}
 	}
 
+	// runs the commands a line at a time, each waiting for its ">> done", so programs sharing the network folder take
+	// turns in game time (each advances frames only on its own commands); returns what was printed since the last Do
+	static string Do(Player p, string commands)
+	{
+		foreach (string line in Lines(commands))
+			p.Send(line).Await();
+		return p.Read();
+	}
+
 	// every program runs its own commands line by line, all at the same time, and all finish a line before the next
-	static void Each(Client[] programs, Func<int, string> commands)
+	static void Each(Player[] programs, Func<int, string> commands)
 	{
 		List<string>[] lines = programs.Select((p, i) => Lines(commands(i)).ToList()).ToArray();
 		for (int k = 0; k < lines.Max(l => l.Count); k++)
@@ -123,12 +42,12 @@ public class FOnlineTests
 			for (int i = 0; i < programs.Length; i++)
 				if (k < lines[i].Count)
 					programs[i].Send(lines[i][k]);
-			foreach (Client p in programs)
+			foreach (Player p in programs)
 				p.Await();
 		}
 	}
 
-	static void Each(Client[] programs, string commands)
+	static void Each(Player[] programs, string commands)
 	{
 		Each(programs, i => commands);
 	}
@@ -160,8 +79,8 @@ public class FOnlineTests
 
 	static string Run(string data, string net, string commands)
 	{
-		using (Client p = new Client(data, net))
-			return p.Do(commands);
+		using (Player p = new Player(net, data).Start())
+			return Do(p, commands);
 	}
 
 	const string SignIn = "wait 1\nclick ButtonAchievements\nwait 1";
@@ -226,76 +145,76 @@ public class FOnlineTests
 	public void ThreeProgramsMeetInOneRoomAndSeeEachOthersSpinLetterWordAndLeaving()
 	{
 		string net = Player.Fresh();
-		Client[] p = { new Client(Player.Fresh(), net), new Client(Player.Fresh(), net), new Client(Player.Fresh(), net) };
+		Player[] p = { new Player(net).Start(), new Player(net).Start(), new Player(net).Start() };
 		try
 		{
 			string[] names = { "Анна", "Борис", "Вера" };
 			Each(p, i => "wait 1\nclick ButtonEditAvatar\ntype PlayerName " + names[i] + "\nclick ButtonOk\nwait 1\nclick ButtonPlay\nwait 1");
 			for (int i = 0; i < 3; i++)
 			{
-				p[i].Do("click ButtonOnlineRooms");
+				Do(p[i], "click ButtonOnlineRooms");
 				Each(p, "wait 0.5 x2");
 			}
 			Each(p, "wait 0.5 x34");
-			string question = Line(p[0].All, "^Question: Тема: ");
-			foreach (Client one in p)
+			string question = Line(p[0].Output, "^Question: Тема: ");
+			foreach (Player one in p)
 			{
-				Assert.Contains("Info: Тройка игроков сформирована! Скоро начнется игра.", one.All);
+				Assert.Contains("Info: Тройка игроков сформирована! Скоро начнется игра.", one.Output);
 				for (int i = 0; i < 3; i++)
-					Assert.Contains("Name" + (i + 1) + ": " + names[i], one.All);
-				Assert.Contains(question, one.All);
+					Assert.Contains("Name" + (i + 1) + ": " + names[i], one.Output);
+				Assert.Contains(question, one.Output);
 			}
 
 			// Anna spins and names the first letter, then types a wrong word: every program sees it
 			string answer = Answer(net);
 			char letter = answer[0];
-			p[0].Do("press Wheel");
+			Do(p[0], "press Wheel");
 			Each(p, "wait 0.5 x21");
-			p[0].Do("click Grid/" + letter + "\nclick ButtonOk");
+			Do(p[0], "click Grid/" + letter + "\nclick ButtonOk");
 			Each(p, "wait 0.5 x14");
 			string word = new string(answer.Select(c => c == letter ? c : 'Ы').ToArray());
-			p[0].Do("click ButtonAnswer\nwait 0.5\n" + string.Concat(answer.Where(c => c != letter).Select(c => "click Grid/Ы\n")) + "click ButtonOk");
+			Do(p[0], "click ButtonAnswer\nwait 0.5\n" + string.Concat(answer.Where(c => c != letter).Select(c => "click Grid/Ы\n")) + "click ButtonOk");
 			// Boris spins once the host has finished asking him (a spin during the speech leaves him deaf to the others until his next turn)
 			Each(p, "wait 0.5 x18");
-			string sector = Line(p[0].All, "Анна.*азывайте букву!");
+			string sector = Line(p[0].Output, "Анна.*азывайте букву!");
 			Assert.NotEqual("", sector);
-			foreach (Client other in p.Skip(1))
+			foreach (Player other in p.Skip(1))
 			{
-				Assert.Contains(sector, other.All);
-				Assert.Contains("Says1: Буква «" + letter + "»!", other.All);
-				Assert.Contains("Letter: " + letter, other.All);
-				Assert.Contains("Says1: " + word, other.All);
+				Assert.Contains(sector, other.Output);
+				Assert.Contains("Says1: Буква «" + letter + "»!", other.Output);
+				Assert.Contains("Letter: " + letter, other.Output);
+				Assert.Contains("Says1: " + word, other.Output);
 			}
-			Assert.Contains("К сожалению, это неправильный ответ. Вы выбываете из игры.", p[0].All);
+			Assert.Contains("К сожалению, это неправильный ответ. Вы выбываете из игры.", p[0].Output);
 
 			// Boris spins next; Vera leaves, counting a loss, and Boris sees her go
-			int mark = p[1].All.Length;
-			p[1].Do("press Wheel");
+			int mark = p[1].Output.Length;
+			Do(p[1], "press Wheel");
 			Each(p, "wait 0.5 x18");
-			string borisSector = Line(p[1].All.Substring(mark), "^Leader: ");
-			p[2].Do("click ButtonExit");
-			Assert.Contains("ConfirmMessage: Хотите покинуть игру? Вам будет засчитано поражение.", p[2].All);
-			p[2].Do("click ButtonYes");
+			string borisSector = Line(p[1].Output.Substring(mark), "^Leader: ");
+			Do(p[2], "click ButtonExit");
+			Assert.Contains("ConfirmMessage: Хотите покинуть игру? Вам будет засчитано поражение.", p[2].Output);
+			Do(p[2], "click ButtonYes");
 			Each(p, "wait 0.5 x2");
 			Assert.NotEqual("", borisSector);
-			Assert.Contains(borisSector, p[2].All);
-			Assert.Contains("Toast: Вера покинул игру.", p[1].All);
-			string vera = p[2].All;
+			Assert.Contains(borisSector, p[2].Output);
+			Assert.Contains("Toast: Вера покинул игру.", p[1].Output);
+			string vera = p[2].Output;
 			Assert.Contains("PlayerNameText: Вера", vera.Substring(vera.LastIndexOf("click ButtonYes")));
 		}
 		finally
 		{
-			foreach (Client one in p)
+			foreach (Player one in p)
 				one.Dispose();
 		}
 	}
 
 	// alone: spins, names the answer's first letter, then types the rest of the word
-	static string WinAgainstBots(Client p, string net)
+	static string WinAgainstBots(Player p, string net)
 	{
 		string answer = Answer(net);
 		char letter = answer[0];
-		return p.Do("press Wheel\nwait 15\nclick Grid/" + letter + "\nclick ButtonOk\nwait 12\nclick ButtonAnswer\nwait 0.5\n"
+		return Do(p, "press Wheel\nwait 15\nclick Grid/" + letter + "\nclick ButtonOk\nwait 12\nclick ButtonAnswer\nwait 0.5\n"
 			+ string.Concat(answer.Where(c => c != letter).Select(c => "click Grid/" + c + "\n")) + "click ButtonOk\nwait 15");
 	}
 
@@ -306,12 +225,12 @@ public class FOnlineTests
 	{
 		string net = Player.Fresh();
 		Seed(net, "{\"settings\":{\"secondsWaitForBots\":5,\"rewardVideoMoneyAmount\":4500,\"helloween2018\":true}}");
-		using (Client p = new Client(Player.Fresh(), net))
+		using (Player p = new Player(net).Start())
 		{
-			string waiting = p.Do("wait 1\nclick ButtonPlay\nwait 1\nclick ButtonOnlineRooms\nwait 3");
+			string waiting = Do(p, "wait 1\nclick ButtonPlay\nwait 1\nclick ButtonOnlineRooms\nwait 3");
 			Assert.Contains("Info: Формирование тройки игроков...", waiting);
 			Assert.DoesNotContain("Тройка игроков сформирована", waiting);
-			string bots = p.Do("wait 22");
+			string bots = Do(p, "wait 22");
 			Assert.Contains("Info: Тройка игроков сформирована! Скоро начнется игра.", bots);
 			Assert.Matches("Name2: \\S+\\s+Name3: \\S+", bots);
 			Assert.Contains("Question: Тема: ", bots);
@@ -323,22 +242,22 @@ public class FOnlineTests
 			string points = Regex.Match(won, "WinMessage: Очки: (\\d+)").Groups[1].Value;
 			Assert.NotEqual("0", points);
 			string kept = "(2 РАУНД, " + points + " очков)";
-			Assert.Contains("Info: " + kept, p.Do("click ButtonMenu\nwait 10\nclick ButtonPlay\nwait 1"));
+			Assert.Contains("Info: " + kept, Do(p, "click ButtonMenu\nwait 10\nclick ButtonPlay\nwait 1"));
 
 			// leaving the next game loses the round; the menu offers it back for a video
-			string offer = p.Do("click ButtonOnlineRooms\nwait 3\nwait 22\n" + Leave);
+			string offer = Do(p, "click ButtonOnlineRooms\nwait 3\nwait 22\n" + Leave);
 			Assert.Contains("Message: Вам засчитан проигрыш в онлайн игре. Желаете восстановить(2 РАУНД " + points + " очков) за просмотр видео-рекламы?", offer);
-			string accepted = p.Do("click ButtonYes\nwait 1\nclick ButtonPlay\nwait 1");
+			string accepted = Do(p, "click ButtonYes\nwait 1\nclick ButtonPlay\nwait 1");
 			Assert.Contains("Ad: rewarded video shown", accepted);
 			Assert.Contains("Toast: Раунд и очки восстановлены!", accepted);
 			Assert.Contains("Info: " + kept, accepted);
 
 			// the bots play their turns; then leaving and declining, the round and points are gone
-			string bots2 = p.Do("click ButtonOnlineRooms\nwait 3\nwait 22\npress Wheel\nwait 15\nclick Grid/" + WrongLetter() + "\nclick ButtonOk");
+			string bots2 = Do(p, "click ButtonOnlineRooms\nwait 3\nwait 22\npress Wheel\nwait 15\nclick Grid/" + WrongLetter() + "\nclick ButtonOk");
 			for (int i = 0; i < 60 && !Regex.IsMatch(bots2, "Says2: Буква «.»!"); i++)
-				bots2 += p.Do("wait 0.5");
+				bots2 += Do(p, "wait 0.5");
 			Assert.Matches("Says2: Буква «.»!", bots2);
-			string declined = p.Do(Leave + "\nclick ButtonNo\nwait 1\nclick ButtonPlay\nwait 1");
+			string declined = Do(p, Leave + "\nclick ButtonNo\nwait 1\nclick ButtonPlay\nwait 1");
 			Assert.Contains("Message: Вам засчитан проигрыш", declined);
 			Assert.DoesNotContain("Ad: rewarded video shown", declined);
 			Assert.Contains("OnlineRooms: Онлайн-комнаты\nInfo: (1 РАУНД)", declined);
@@ -350,13 +269,13 @@ public class FOnlineTests
 	{
 		string net = Player.Fresh();
 		Seed(net, "{\"settings\":{\"secondsWaitForBots\":5,\"showAd\":false}}");
-		using (Client p = new Client(Player.Fresh(), net))
+		using (Player p = new Player(net).Start())
 		{
-			p.Do("wait 1\nclick ButtonPlay\nwait 1\nclick ButtonOnlineRooms\nwait 25");
+			Do(p, "wait 1\nclick ButtonPlay\nwait 1\nclick ButtonOnlineRooms\nwait 25");
 			string won = WinAgainstBots(p, net);
 			Assert.Contains("WinTitle: Раунд выигран!", won);
 			Assert.DoesNotContain("за видео", won);
-			string menu = p.Do("click ButtonMenu\nwait 10\nclick ButtonPlay\nwait 1\nclick ButtonOnlineRooms\nwait 25\n" + Leave + "\nclick ButtonPlay\nwait 1");
+			string menu = Do(p, "click ButtonMenu\nwait 10\nclick ButtonPlay\nwait 1\nclick ButtonOnlineRooms\nwait 25\n" + Leave + "\nclick ButtonPlay\nwait 1");
 			Assert.DoesNotContain("Рекламная пауза", menu);
 			Assert.DoesNotContain("Вам засчитан проигрыш", menu);
 			Assert.Contains("OnlineRooms: Онлайн-комнаты\nInfo: (1 РАУНД)", menu);
@@ -367,13 +286,13 @@ public class FOnlineTests
 	public void WithNoWaitForBotsSetTheLoneProgramKeepsWaitingAndExitsLeavingTheRoom()
 	{
 		string net = Player.Fresh();
-		using (Client p = new Client(Player.Fresh(), net))
+		using (Player p = new Player(net).Start())
 		{
-			string waiting = p.Do("wait 1\nclick ButtonPlay\nwait 1\nclick ButtonOnlineRooms\nwait 60");
+			string waiting = Do(p, "wait 1\nclick ButtonPlay\nwait 1\nclick ButtonOnlineRooms\nwait 60");
 			Assert.Contains("Player1: Гость", waiting);
 			Assert.DoesNotContain("Тройка игроков сформирована", waiting);
 			Assert.NotNull(Database(net)["rooms"]);
-			Assert.Contains("Play: Играть", p.Do("click ButtonExit\nwait 1"));
+			Assert.Contains("Play: Играть", Do(p, "click ButtonExit\nwait 1"));
 			Assert.Null(Database(net)?["rooms"]);
 		}
 	}

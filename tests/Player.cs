@@ -2,18 +2,21 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Threading.Tasks;
+using System.Linq;
+using System.Text;
+using System.Threading;
 
-public class Player
+public class Player : IDisposable
 {
 	public readonly string Data;
 	public readonly string Net;
 	Process process;
-	Task<string> output;
+	readonly StringBuilder output = new StringBuilder();
+	int done, sent, mark;
 
-	public Player(string net = null)
+	public Player(string net = null, string data = null)
 	{
-		Data = Fresh();
+		Data = data ?? Fresh();
 		Net = net ?? Fresh();
 	}
 
@@ -35,13 +38,24 @@ public class Player
 			WorkingDirectory = Data,
 		};
 		info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Game.dll"));
-		foreach (string option in new[] { "--data", Data, "--net", Net, "--seed", "1" })
+		foreach (string option in new[] { "--data", Data, "--net", Net, "--seed", "1" }.Concat(options))
 			info.ArgumentList.Add(option);
-		foreach (string option in options)
-			info.ArgumentList.Add(option);
+		output.Clear();
+		done = sent = mark = 0;
 		process = Process.Start(info);
-		output = process.StandardOutput.ReadToEndAsync();
-		process.StandardError.ReadToEndAsync();
+		process.ErrorDataReceived += (s, e) => { };
+		process.BeginErrorReadLine();
+		// the game answers each command with a ">> done:" line; the end of its output answers all
+		process.OutputDataReceived += (s, e) =>
+		{
+			lock (output)
+			{
+				output.Append(e.Data == null ? "" : e.Data + "\n");
+				done = e.Data == null ? int.MaxValue : done + (e.Data.StartsWith(">> done:") ? 1 : 0);
+				Monitor.PulseAll(output);
+			}
+		};
+		process.BeginOutputReadLine();
 		return this;
 	}
 
@@ -49,7 +63,33 @@ public class Player
 	{
 		process.StandardInput.Write(commands.Trim() + "\n");
 		process.StandardInput.Flush();
+		sent += commands.Split('\n').Select(l => l.Trim()).Count(l => l.Length > 0 && !l.StartsWith("//"));
 		return this;
+	}
+
+	// waits until every command sent is done, so programs sharing the network folder can take turns
+	public void Await()
+	{
+		lock (output)
+			while (done < sent)
+				if (!Monitor.Wait(output, 30000))
+					throw new TimeoutException("no answer:\n" + output);
+	}
+
+	public string Output
+	{
+		get { lock (output) return output.ToString(); }
+	}
+
+	// what it printed since the last Read
+	public string Read()
+	{
+		lock (output)
+		{
+			string text = output.ToString(mark, output.Length - mark);
+			mark = output.Length;
+			return text;
+		}
 	}
 
 	public string Finish(int seconds = 120)
@@ -58,9 +98,17 @@ public class Player
 		if (!process.WaitForExit(seconds * 1000))
 		{
 			process.Kill(true);
-			throw new TimeoutException("the game did not end; it printed:\n" + output.Result);
+			throw new TimeoutException("the game did not end; it printed:\n" + Output);
 		}
-		return output.Result;
+		process.WaitForExit();
+		return Output;
+	}
+
+	public void Dispose()
+	{
+		process.StandardInput.Close();
+		if (!process.WaitForExit(10000))
+			process.Kill(true);
 	}
 
 	// one whole run: start, type the script, read what was printed

@@ -1,11 +1,9 @@
 // Online through the real-time multiplayer service: three programs in one room, then the rules it rests on.
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
@@ -18,60 +16,8 @@ public class RealtimeTests
 		HostSettings.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
 	}
 
-	// a program whose commands are answered one at a time, so three of them advance in step
-	sealed class Program : IDisposable
-	{
-		readonly Process process;
-		readonly StringBuilder output = new StringBuilder();
-		int done, sent;
-
-		public Program(string net)
-		{
-			ProcessStartInfo info = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
-			foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Game.dll"), "--data", Player.Fresh(), "--net", net, "--seed", "1" })
-				info.ArgumentList.Add(arg);
-			process = Process.Start(info);
-			process.OutputDataReceived += (s, e) =>
-			{
-				lock (output)
-				{
-					output.AppendLine(e.Data);
-					done += e.Data == null ? 1000 : e.Data.StartsWith(">> done:") ? 1 : 0;
-					Monitor.PulseAll(output);
-				}
-			};
-			process.BeginOutputReadLine();
-		}
-
-		public void Send(string line)
-		{
-			process.StandardInput.WriteLine(line);
-			sent++;
-		}
-
-		public void Await()
-		{
-			lock (output)
-				while (done < sent)
-					if (!Monitor.Wait(output, 30000))
-						throw new TimeoutException(output.ToString());
-		}
-
-		public string Output
-		{
-			get { lock (output) return output.ToString(); }
-		}
-
-		public void Dispose()
-		{
-			process.StandardInput.Close();
-			if (!process.WaitForExit(10000))
-				process.Kill(true);
-		}
-	}
-
 	// each line goes to every program ("-" skips one), and all answer it before the next
-	static void Step(Program[] programs, params string[] lines)
+	static void Step(Player[] programs, params string[] lines)
 	{
 		foreach (string line in lines)
 		{
@@ -79,7 +25,7 @@ public class RealtimeTests
 			for (int i = 0; i < programs.Length; i++)
 				if (each[each.Length == 1 ? 0 : i] != "-")
 					programs[i].Send(each[each.Length == 1 ? 0 : i]);
-			foreach (Program p in programs)
+			foreach (Player p in programs)
 				p.Await();
 		}
 	}
@@ -93,7 +39,7 @@ public class RealtimeTests
 	public void ThreeProgramsAreMatchedPlayOneRoomAndTheOthersGoOnWhenOneLeaves()
 	{
 		string net = Player.Fresh();
-		Program[] all = { new Program(net), new Program(net), new Program(net) };
+		Player[] all = { new Player(net).Start(), new Player(net).Start(), new Player(net).Start() };
 		try
 		{
 			Step(all, "wait 1", "click ButtonEditAvatar|click ButtonEditAvatar|-", "wait 0.5",
@@ -107,10 +53,10 @@ public class RealtimeTests
 		}
 		finally
 		{
-			foreach (Program p in all)
+			foreach (Player p in all)
 				p.Dispose();
 		}
-		foreach (Program p in all)
+		foreach (Player p in all)
 		{
 			string output = p.Output;
 			Assert.Contains("Name1: Анна", output);
