@@ -9,7 +9,11 @@ using Xunit;
 public class EditorTests
 {
 	// EditorQuestions writes under this folder, which the code names as a Windows path; here it lies in the working folder
-	const string Project = "E:/Unity/Projects/PoleChudes2017_2";
+	// the editor writes under the project folder its code names, relative to the working folder here
+	static string Written(string data, string folder)
+	{
+		return File.ReadAllText(Directory.GetFiles(data, "questions0.xml", SearchOption.AllDirectories).Single(f => f.Replace('\\', '/').EndsWith(folder + "/questions0.xml")));
+	}
 
 	static JsonElement Database(Player player)
 	{
@@ -45,9 +49,9 @@ quit", "--scene", "EditorQuestions");
 		string id = Regex.Match(output, @"NewId: ID: (\d+)").Groups[1].Value;
 		Assert.Contains("Id: ID:" + id + "\nQuestionText: Кто живёт в улье\nAnswerText: пчела\nThemeText: Насекомые", output.Replace("\r", ""));
 
-		string plain = File.ReadAllText(Path.Combine(player.Data, Project, "Questions", "questions0.xml"));
+		string plain = Written(player.Data, "/Questions");
 		Assert.Contains("<question id=\"" + id + "\" text=\"Кто живёт в улье\" answer=\"пчела\" theme=\"Насекомые\" />", plain);
-		Assert.Equal(StringUtils.encrypt(plain), File.ReadAllText(Path.Combine(player.Data, Project, "Assets", "Resources", "xml", "questions0.xml")));
+		Assert.Equal(StringUtils.encrypt(plain), Written(player.Data, "/Assets/Resources/xml"));
 
 		// the edited theme went to the database, under the first panel's question
 		JsonProperty saved = Database(player).GetProperty("questions").EnumerateObject().Single();

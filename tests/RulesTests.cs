@@ -67,4 +67,18 @@ public class RulesTests
 		Assert.Contains(next, ids);
 		Assert.Equal(next + ",", ObscuredPrefs.GetString(UserDataManager.get().Key("questionsWas", 2), ""));
 	}
+
+	[Fact]
+	public void APlayerIsSavedAsHashSeparatedFieldsAndReadBackFromFullShortOrEmptyForms()
+	{
+		PlayerData saved = new PlayerData("Анна", 700, false) { npc = true, outFromGame = true, avatar = "1;2;" };
+		PlayerData read = new PlayerData(saved.ToString());
+		Assert.Equal("Анна#700#1;2;#0#1#1", saved.ToString());
+		Assert.True(read.npc && read.outFromGame && read.IsMan() && !read.me);
+		Assert.Equal(700, (int)read.points);
+
+		PlayerData shortForm = new PlayerData("Иван#50#0;#1");
+		Assert.True(shortForm.me && !shortForm.npc && !shortForm.IsMan());
+		Assert.Equal("Гость", new PlayerData("").name);
+	}
 }
