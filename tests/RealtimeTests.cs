@@ -8,6 +8,7 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
 
+[Collection("game state in this process")]
 public class RealtimeTests
 {
 	static RealtimeTests()

@@ -4,6 +4,7 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
 
+[Collection("game state in this process")]
 public class RulesTests
 {
 	static RulesTests()
