@@ -1214,6 +1214,7 @@ public class GameController : MonoBehaviour
     public void StepOpenSymbol()
     {
         ResetStepTime();
+        x2 = false;
         var soundClip = AudioManager.get.leader.sectorPlusSpeech;
 
 		leaderController.Say(Lang.OpenAnySymbol(), soundClip, () =>

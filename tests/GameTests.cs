@@ -105,6 +105,14 @@ wait 12");
 			"Leader: В одной из шкатулок деньги. Выбирайте!", ">> done: click BoxLeft",
 			"Leader: Поздравляю! Вы угадали шкатулку с деньгами!", "Money1000: 1",
 			"Leader: Гость, вращайте, пожалуйста, барабан!");
+
+		// "+" after an x2 spin opens a cell and gives no points: the doubled 3800 stays
+		string plus = new Player().Play("click ButtonPlay\nwait 1\nclick ButtonSingle\nwait 95\npress Wheel\nwait 12\nclick О\nclick ButtonOk\nwait 8\npress Wheel\nwait 12\nclick И\nclick ButtonOk\nwait 8\npress Wheel\nwait 12\nclick Г\nclick ButtonOk\nwait 15\nclick BoxLeft\nwait 12\npress Wheel\nwait 12\nclick Cell8\nwait 10", "--seed", "22");
+		InOrder(plus, "Ваши 1900 очков удвоятся!", "Points3: 00003800", "Сектор «Плюс»!", "Letter: Я", "WinMessage: Очки: 3800");
+
+		// a letter four times in the word opens all four cells
+		string four = new Player().Play("click ButtonPlay\nwait 1\nclick ButtonSingle\nwait 57.5\npress Wheel\nwait 10.5\nclick Grid/Е\nwait 0.3\nclick ButtonOk\nwait 7.5", "--seed", "51");
+		InOrder(four, "Откройте букву «Е»!", "Letter: Е", "Letter: Е", "Letter: Е", "Letter: Е", "Points3: 00001400");
 	}
 
 	[Fact]

@@ -219,7 +219,7 @@ namespace DG.Tweening
 				}
 				else if (position >= item.start && prevPosition < item.start + item.tween.Total)
 				{
-					item.tween.Goto(position - item.start);
+					item.tween.Goto(position >= duration ? item.tween.Total : position - item.start);
 				}
 			}
 			prevPosition = position;
