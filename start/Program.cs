@@ -37,6 +37,9 @@ public static class Program
 		Directory.CreateDirectory(HostSettings.NetPath);
 		UnityEngine.Random.InitState(HostSettings.Seed);
 		SceneManager.SceneBuilder = Scenes.Build;
+		// they read what the scripts below them set in their Start
+		EngineLoop.StartLast.Add(typeof(RoomController));
+		EngineLoop.StartLast.Add(typeof(PlayerEditController));
 		EngineLoop.RunOnMainThread(() =>
 		{
 			AppodealManager.Instance.Init();

@@ -116,7 +116,7 @@ click TabEyes
 click ArrowRight
 click ButtonOk
 wait 1");
-		string eyes = Regex.Matches(first, "Page: (\\d+/\\d+)")[1].Groups[1].Value;
+		string eyes = Regex.Matches(first, "Page: (\\d+/\\d+)")[2].Groups[1].Value;
 		Assert.Contains("Name: Вася", first);
 		string second = player.Play("wait 1\nclick ButtonEditAvatar\nwait 1\nclick TabEyes");
 		Assert.Contains("Name: Вася", second);

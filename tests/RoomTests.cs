@@ -75,6 +75,7 @@ wait 3
 		// 3000 for the video, 800 for the table
 		Assert.Contains("Digit3: 2\nDigit4: 2", output.Replace("\r", ""));
 		Assert.Contains("Room/Table [on]", room);
+		Assert.Contains("Canvas/Panel/ButtonScreenPost [on]", room);
 		Assert.Contains("Canvas/Panel/PanelMoney/Digit4: \"2\"", room);
 	}
 

@@ -14,6 +14,8 @@ namespace UnityEngine
 	{
 		public static event Action FrameUpdate;
 		public static float FixedStep = 1f / 30;
+		// the project's script execution order: scripts of these types start after all others
+		public static readonly HashSet<Type> StartLast = new HashSet<Type>();
 
 		internal static readonly List<GameObject> roots = new List<GameObject>();
 		internal static int suspend;
@@ -90,15 +92,8 @@ namespace UnityEngine
 			foreach (Action a in queued) Safe(a);
 			scheduler.Drain();
 			for (int i = 0; i < live.Count; i++)
-			{
-				MonoBehaviour mb = live[i];
-				if (!mb.started && Ready(mb))
-				{
-					mb.started = true;
-					IEnumerator routine = Call(mb, Method(mb, Start)) as IEnumerator;
-					if (routine != null) StartCoroutine(mb, routine);
-				}
-			}
+				if (!StartLast.Contains(live[i].GetType())) StartScript(live[i]);
+			for (int i = 0; i < live.Count; i++) StartScript(live[i]);
 			RunAll(Update);
 			StepCoroutines(false);
 			if (FrameUpdate != null) foreach (Action a in FrameUpdate.GetInvocationList()) Safe(a);
@@ -124,6 +119,14 @@ namespace UnityEngine
 				LoadNow(scene);
 			}
 			inFrame = false;
+		}
+
+		static void StartScript(MonoBehaviour mb)
+		{
+			if (mb.started || !Ready(mb)) return;
+			mb.started = true;
+			IEnumerator routine = Call(mb, Method(mb, Start)) as IEnumerator;
+			if (routine != null) StartCoroutine(mb, routine);
 		}
 
 		static void RunAll(int which)
