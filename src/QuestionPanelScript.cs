@@ -123,6 +123,8 @@ public class QuestionPanelScript : MonoBehaviour
         {
             return;
         }
+        q.theme = theme;
+        textTheme.text = theme;
     }
 
     /// <summary>

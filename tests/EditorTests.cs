@@ -20,12 +20,12 @@ public class EditorTests
 		return JsonDocument.Parse(File.ReadAllText(Path.Combine(player.Net, "database.json"))).RootElement;
 	}
 
-	// the import list sits in Questions/ of the working folder, as FirebaseEditing reads it
+	// the import list sits in Questions/ of the working folder, as FirebaseEditing reads it; the build copies the project's list next to the program
 	static Player WithImportList()
 	{
 		Player player = new Player();
 		Directory.CreateDirectory(Path.Combine(player.Data, "Questions"));
-		File.Copy(Path.Combine(AppContext.BaseDirectory, "Resources", "Questions", "questions.xml"), Path.Combine(player.Data, "Questions", "questions.xml"));
+		File.Copy(Path.Combine(AppContext.BaseDirectory, "Questions", "questions.xml"), Path.Combine(player.Data, "Questions", "questions.xml"));
 		return player;
 	}
 
@@ -76,6 +76,8 @@ quit", "--scene", "EditorQuestions");
 		JsonProperty node = Database(player).EnumerateObject().Single();
 		Assert.Equal("questions2", node.Name);
 		Assert.Equal("Тема второго уровня", node.Value.EnumerateObject().Single().Value.GetProperty("theme").GetString());
+		// opened again, the panel shows the theme from the database
+		Assert.Contains("ThemeText: Тема второго уровня", player.Play("wait 0.1\nselect LevelSelect 1\nwait 0.1\nquit", "--scene", "EditorQuestions"));
 	}
 
 	[Fact]
