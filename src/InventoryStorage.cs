@@ -189,7 +189,7 @@ public class InventoryStorage
 	}
 
 	/// <summary>
-	/// Облачная копия новее: для предметов из облака берется облачное кол-во, остальные остаются.
+	/// Облачная копия новее: берутся ее кол-ва, предметов, которых в ней нет, больше нет.
 	/// Время изменения не трогается.
 	/// </summary>
 	public void MergeInventory(string cloudInventory)
@@ -256,6 +256,7 @@ public class InventoryStorage
 
 	private static void MergeCounts(SortedDictionary<int, int> local, SortedDictionary<int, int> cloud)
 	{
+		local.Clear();
 		foreach (var pair in cloud)
 		{
 			local[pair.Key] = pair.Value;

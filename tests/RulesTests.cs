@@ -37,10 +37,10 @@ public class RulesTests
 		Assert.Equal(saved, (string)inventory.inventory);
 		Assert.True(inventory.IsPrizeInstalled(501));
 
-		// the cloud's counts win for its ids, local ids stay, installed lists are joined
-		inventory.MergeInventory("7:2,9:1,");
+		// the cloud's counts win and ids it lacks are gone, installed lists are joined
+		inventory.MergeInventory("9:1,");
 		inventory.MergePrizesInstalled("502,");
-		Assert.Equal(2, inventory.GetCountOfItem(7));
+		Assert.Equal(0, inventory.GetCountOfItem(7));
 		Assert.Equal(1, inventory.GetCountOfItem(9));
 		Assert.True(inventory.IsPrizeInstalled(501) && inventory.IsPrizeInstalled(502));
 	}
