@@ -113,7 +113,7 @@ public class Bloknot : MonoBehaviour
     {
         bool[] crossedSymbols = Storage.crossedSymbols;
 
-        QuestionData question = Storage.question;
+        QuestionData question = Storage.state >= UserDataManager.State.SuperFinalCharSay && Storage.state <= UserDataManager.State.SuperFinalAnswerSay ? Storage.superFinalQuestion : Storage.question;
         if (question != null)
         {
             bool edited = false;

@@ -25,6 +25,8 @@ public class PrizesWinWindow : MonoBehaviour
 		{
 			text += "\nСупер-приз: " + GivePrize(storage.superFinalPrize);
 		}
+		// призы выданы: продолжить эту игру уже нельзя
+		storage.Reset(true);
 
 		message.text = text;
 		gameObject.SetActive(true);

@@ -21,9 +21,13 @@ public class FinalRun
 			script += "\nwait " + parts[0] + "\nclick ButtonAnswer\nwait 2\nclick " + string.Join("\nclick ", parts[1].ToCharArray()) + "\nclick ButtonOk\nwait 10";
 			script += round == rounds[3] ? "\nwait 10" : "\nclick ButtonNext";
 		}
+		// then, in the same run, a letter is named in the super game, the game left and continued, the letter named again
+		string super = "\nclick Prize132/Check\nclick ButtonConfirm\nwait 20\nclick ButtonLeft\nwait 12\npress Wheel\nwait 25\nclick Д\nclick ButtonOk\nwait 8";
+		string again = "\nclick ButtonExit\nclick ButtonYes\nwait 3\nclick ButtonPlay\nwait 1\nclick ButtonSingle\nwait 1\nclick ButtonYes\nwait 12\nclick Д\nclick ButtonOk";
 		Player player = new Player();
-		Output = player.Play(script);
-		Data = player.Data;
+		player.Start().Send(script).Await();
+		Data = FinalTests.CopyOf(player.Data).Data;
+		Output = player.Send(super + again).Finish();
 	}
 }
 
@@ -48,7 +52,7 @@ public class FinalTests : IClassFixture<FinalRun>
 	}
 
 	// a player whose data folder holds a copy of another's saved game
-	static Player CopyOf(string data)
+	internal static Player CopyOf(string data)
 	{
 		Player player = new Player();
 		foreach (string file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
@@ -134,6 +138,9 @@ wait 3");
 	[Fact]
 	public void EachSuperGameStageResumesAfterARestartAndTheSuperGameIsLostByAWrongWordOrTime()
 	{
+		// the letter named before the super game was left stays crossed when it is continued in the same run
+		InOrder(final.Output, "Question: Титул правителя Древнего Египта", "Says1: Буква «Д»!", "Leader: Продолжаем Супер-игру!", ">> done: click Д", "! nothing visible at ButtonOk");
+
 		Player player = CopyOf(final.Data);
 		Func<string, string, string> step = (seed, script) => player.Play(script + "\nclick ButtonExit\nclick ButtonYes\nwait 1", "--scene", "GameScene", "--seed", seed);
 
@@ -142,6 +149,10 @@ wait 3");
 		string taken = CopyOf(player.Data).Play("wait 30\nclick ButtonRight\nwait 10\nclick ButtonTake\nwait 3\nclick ButtonPlay\nwait 1", "--scene", "GameScene");
 		InOrder(taken, "Leader: Призы в студию!", "StudioPrize: Набор полотенец", "Супер-игра или призы?", "Says1: Призы!",
 			"PrizesWon: Ваши призы: Набор полотенец", ">> done: click ButtonTake", "BadgeCount: 1", "Single: Один игрок\nHotSeat");
+		// closed while its prizes are shown: they were given, and there is no game left to continue
+		Player closed = CopyOf(player.Data);
+		closed.Play("wait 30\nclick ButtonRight\nwait 10", "--scene", "GameScene");
+		Assert.DoesNotContain("Хотите продолжить", closed.Play("wait 2\nclick ButtonPlay\nwait 1\nclick ButtonSingle\nwait 1"));
 
 		// the super game chosen: then the wheel, left while it spins (the exit is not taken then), its saved spin replayed
 		InOrder(step("1", "wait 30\nclick ButtonLeft\nwait 12"), "Says1: Cупер-игра!", "Разыгрываем Супер-приз!", "ConfirmMessage");
