@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
@@ -41,6 +42,7 @@ public class RealtimeTests
 	{
 		string net = Player.Fresh();
 		Player[] all = { new Player(net).Start(), new Player(net).Start(), new Player(net).Start() };
+		string dropped;
 		try
 		{
 			Step(all, "wait 1", "click ButtonEditAvatar|click ButtonEditAvatar|-", "wait 0.5",
@@ -51,6 +53,12 @@ public class RealtimeTests
 			Step(all, Waits(8));
 			Step(all, "click ButtonExit|-|-", "click ButtonYes|-|-");
 			Step(all, Waits(4));
+			// in the background past the service's timeout: the last one drops him and plays on, and back he has lost the room
+			Step(all, "-|pause|-");
+			Thread.Sleep(6000);
+			all[2].Read();
+			Step(all, "-|-|wait 1", "-|resume|-", "wait 1", "wait 1", "wait 1");
+			dropped = all[2].Read();
 		}
 		finally
 		{
@@ -70,6 +78,8 @@ public class RealtimeTests
 		Assert.Contains("Play: Играть", all[0].Output.Substring(all[0].Output.IndexOf(">> done: click ButtonYes")));
 		for (int i = 1; i < 3; i++)
 			Assert.Matches(new Regex("Toast: Анна покинул игру\\..*Leader: Player\\d{4}, [^\\n]*вращайте", RegexOptions.Singleline), all[i].Output);
+		Assert.Contains("ConfirmMessage: Вы покинули онлайн игру. Вам засчитано поражение.", all[1].Output);
+		Assert.Matches(new Regex("Toast: Player\\d{4} покинул игру\\..*Leader: Player\\d{4}, [^\\n]*вращайте", RegexOptions.Singleline), dropped);
 	}
 
 	static OnlineManager Seats()

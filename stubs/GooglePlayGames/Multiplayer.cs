@@ -63,6 +63,7 @@ namespace GooglePlayGames.BasicApi.Multiplayer
 		internal RealTimeMultiplayerClient()
 		{
 			EngineLoop.FrameUpdate += Poll;
+			EngineLoop.ApplicationPause += Paused;
 		}
 
 		static string Dir
@@ -152,6 +153,28 @@ namespace GooglePlayGames.BasicApi.Multiplayer
 			{
 				waitingRoomShown = true;
 				HostSettings.Print("Waiting room opened");
+			}
+		}
+
+		// as the service does, a device in the background shows no heartbeat, and one that comes back
+		// after the others have dropped it has left its room
+		void Paused(bool paused)
+		{
+			if (state == State.Idle)
+			{
+				return;
+			}
+			if (paused)
+			{
+				heartbeat.Change(Timeout.Infinite, Timeout.Infinite);
+			}
+			else if (Alive(key))
+			{
+				heartbeat.Change(0, 1000);
+			}
+			else
+			{
+				LeaveRoom();
 			}
 		}
 

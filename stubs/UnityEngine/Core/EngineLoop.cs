@@ -13,6 +13,7 @@ namespace UnityEngine
 	public static class EngineLoop
 	{
 		public static event Action FrameUpdate;
+		public static event Action<bool> ApplicationPause;
 		public static float FixedStep = 1f / 30;
 		// the project's script execution order: scripts of these types start after all others
 		public static readonly HashSet<Type> StartLast = new HashSet<Type>();
@@ -61,6 +62,7 @@ namespace UnityEngine
 		{
 			InLoop(() =>
 			{
+				if (ApplicationPause != null) ApplicationPause(paused);
 				foreach (MonoBehaviour mb in live.ToArray())
 					if (!mb.dead && mb.gameObject.activeInHierarchy) Call(mb, Method(mb, OnApplicationPause), paused);
 			});
