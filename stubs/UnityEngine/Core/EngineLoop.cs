@@ -30,6 +30,8 @@ namespace UnityEngine
 		static readonly LoopScheduler scheduler = new LoopScheduler();
 		static Thread loopThread;
 
+		internal static TaskScheduler Scheduler { get { return scheduler; } }
+
 		const int Awake = 0, OnEnable = 1, Start = 2, Update = 3, LateUpdate = 4, OnDisable = 5, OnDestroy = 6, OnApplicationPause = 7;
 		static readonly string[] names = { "Awake", "OnEnable", "Start", "Update", "LateUpdate", "OnDisable", "OnDestroy", "OnApplicationPause" };
 		static readonly Dictionary<Type, MethodInfo[]> methods = new Dictionary<Type, MethodInfo[]>();
