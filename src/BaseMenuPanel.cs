@@ -54,7 +54,9 @@ public class BaseMenuPanel : MonoBehaviour
 		}
 
         // The panel is deactivated, jumped two heights below baseY, then reactivated and slid up
-        // over 0.5 s. For example, height 800 and baseY 0 start it at -1600.
+        // over 0.5 s. For example, height 800 and baseY 0 start it at -1600. A slide-out still
+        // running is killed first, so its completion cannot hide the panel again.
+        rectTransform.DOKill();
         gameObject.SetActive(false);
 
 		float from = height * 2;

@@ -65,6 +65,7 @@ public class PanelConfirmation : BaseMenuPanel
 		base.Show();
         // The blocker fades in with the panel to absorb clicks behind it, and is deactivated only
         // after it has fully faded out.
+        blockUI.DOKill();
         blockUI.gameObject.SetActive(true);
         blockUI.alpha = 0;
 		blockUI.DOFade(1, 0.5f);

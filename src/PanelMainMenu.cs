@@ -34,6 +34,7 @@ public class PanelMainMenu : BaseMenuPanel
 	PanelSettings panelSettings;
 
     CanvasGroup canvasGroup;
+    Sequence updatePulse;
 
     /// <summary>
     /// Indexed by UserDataManager category 0..2. This array and bkgImages must follow that same
@@ -145,7 +146,10 @@ public class PanelMainMenu : BaseMenuPanel
 		{
 			updateGame.gameObject.SetActive(true);
 
-			Sequence s = DOTween.Sequence();
+			// The pulse of an earlier Show is killed first, so only one drives the scale.
+			updatePulse.Kill();
+			updateGame.transform.localScale = Vector3.one;
+			Sequence s = updatePulse = DOTween.Sequence();
 			// The update button pulses between scale 1 and 2, 0.3 s each way, with no end.
 			s.Append(updateGame.GetComponent<RectTransform>().DOScale(2, 0.3f));
 			s.Append(updateGame.GetComponent<RectTransform>().DOScale(1, 0.3f));
@@ -355,7 +359,7 @@ public class PanelMainMenu : BaseMenuPanel
         canvasGroup.alpha = visible ? 1 : 0;
         canvasGroup.blocksRaycasts = visible;
 		
-		buttonVKGroup.gameObject.SetActive(visible);
+		buttonVKGroup.gameObject.SetActive(visible && PlayerPrefs.GetInt("won_round", 0) > 0);
     }
 
     void OnDestroy()

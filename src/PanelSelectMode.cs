@@ -38,10 +38,12 @@ public class PanelSelectMode : BaseMenuPanel
         gameInfoText = buttons[2].GetComponentsInChildren<Text>()[1];
         UpdateOnlineModeInfo(gameInfoText);
 
-        gameInfoText = buttons[3].GetComponentsInChildren<Text>()[1];
-        // Unlike Init, this reads buttons[3] without a length check, so the group must hold four
-        // buttons when shown.
-        UpdateFirebaseOnlineModeInfo(gameInfoText);
+        // As in Init, the Firebase online button is optional.
+        if (buttons.Length > 3)
+        {
+            gameInfoText = buttons[3].GetComponentsInChildren<Text>()[1];
+            UpdateFirebaseOnlineModeInfo(gameInfoText);
+        }
 
         //bots
         FirebaseOnlineDataManager.Instance().gameWithBots = false;

@@ -137,12 +137,18 @@ click ButtonYes
 wait 1
 click ButtonOnlineRooms
 wait 1
+show
+click ButtonYes
+click ButtonOnline
+wait 1
 show", "--offline");
 		Assert.Equal(2, Regex.Matches(output, "Info: \\(1 РАУНД\\)").Count);
 		Assert.Contains("Message: Проверьте наличие подключения к интернету.", output);
 		Assert.Contains("Yes: Хорошо", output);
 		Assert.Contains("PanelConfirmation/Message: \"Проверьте наличие подключения к интернету.\"", output);
 		Assert.DoesNotContain("PanelConfirmation/Buttons/ButtonNo", output);
+		// closed and at once opened again, the dialog stays
+		Assert.Contains("PanelConfirmation/Message", output.Substring(output.LastIndexOf(">> done: click ButtonOnline")));
 	}
 
 	[Fact]
