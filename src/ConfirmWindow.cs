@@ -43,28 +43,27 @@ public class ConfirmWindow : MonoBehaviour
 
     /// <summary>
     /// Replaces earlier handlers on both buttons. A click unblocks input and hides the window
-    /// before its callback, so the callback may reopen it. Handlers are cleared after one click, so
-    /// call this again before the next Show. A null onClick2 makes the second button only close.
+    /// before its callback, so the callback may reopen it. A click clears its button's handlers
+    /// before the callback, so call this again before the next Show (the callback may). A null
+    /// onClick2 makes the second button only close.
     /// </summary>
     public void SetListeners(TweenCallback onClick1, TweenCallback onClick2 = null)
     {
         button1.onClick.RemoveAllListeners();
         button1.onClick.AddListener(() => {
             UnBlock();
+            button1.onClick.RemoveAllListeners();
 
             Hide();
             onClick1();
-
-            button1.onClick.RemoveAllListeners();
         });
         button2.onClick.RemoveAllListeners();
         button2.onClick.AddListener(() => {
             UnBlock();
+            button2.onClick.RemoveAllListeners();
 
             Hide();
             onClick2?.Invoke();
-
-            button2.onClick.RemoveAllListeners();
         });
     }
 
