@@ -101,6 +101,7 @@ public class MPManager : BaseUserDataManager
 
         if (isLoaded)  //если игра уже была сохранена то 
         {
+            gameRound = CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt("MPgameRound", 0);
             series = CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt("MPseries", 0);
 
             state = (UserDataManager.State)CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt("MPstate", 0);

@@ -113,6 +113,7 @@ public class UserDataManager : BaseUserDataManager
 
         gameRound = ObscuredPrefs.GetInt(Key("gameRound", -1), 0);
         myPlayerPoints = ObscuredPrefs.GetInt(Key("myPlayerPoints", -1), 0);
+        historyPoints = ObscuredPrefs.GetString(Key("historyPoints", -1), string.Empty);
         badSectorSkip = ObscuredPrefs.GetInt("badSectorSkip", 0);
         carKeyFail = ObscuredPrefs.GetInt("carKeyFail", 0);
         helloweenPrizeBoxOpen = ObscuredPrefs.GetInt("helloweenPrizeBoxOpen", 0);

@@ -224,11 +224,16 @@ wait 12
 press Wheel
 wait 12
 click К
-click ButtonOk");
+click ButtonOk
+click О
+click ButtonOk
+wait 8");
 		InOrder(continued, "Info: (1 РАУНД, 500 очков)", "Message: Хотите продолжить игру или начать новую?", "Yes: Продолжить", "No: Новая игра",
 			"Leader: Продолжаем игру!", "Round: 1 РАУНД", "Letter: К", "Points3: 00000500", "Name3: Гость",
 			"Question: Мореплаватель, открывший Америку", "Leader: Гость, вращайте, пожалуйста, барабан!",
 			"Leader: 850 очков! Гость, называйте букву!", ">> done: click К", "! nothing visible at ButtonOk");
+		// the points history of the first run is kept
+		Assert.StartsWith("0:S+500*1:500#500:", (string)JsonNode.Parse(File.ReadAllText(Path.Combine(player.Data, "prefs.json")))["strings"]["historyPoints_2"]);
 	}
 
 	[Fact]
