@@ -74,6 +74,9 @@ public class AudioManager : MonoBehaviour
 	//Sequence
 	Sequence speechSequence;
 
+	//Отложенный запуск музыки
+	Tween musicDelayedCall;
+
 	//Текущая громкость фоновой музыки
 	float currentMusicVolume;
 
@@ -118,6 +121,11 @@ public class AudioManager : MonoBehaviour
 	//Воспроизвести последовательность речевых фраз
 	public void PlaySpeechSequence(params AudioClip[] audios)
 	{
+		if (speechOn == false || soundOn == false)
+		{
+			return;
+		}
+
 		int speechIndex = 1;
 		int size = audios.Length;
 		float duration = 0f;
@@ -194,7 +202,7 @@ public class AudioManager : MonoBehaviour
 	{
 		if (soundOn == true)
 		{
-			DOVirtual.DelayedCall(2.5f, () =>
+			musicDelayedCall = DOVirtual.DelayedCall(2.5f, () =>
 			{
 				AudioSource source = audioSources[2];
 				source.clip = audio;
@@ -250,6 +258,7 @@ public class AudioManager : MonoBehaviour
 	//Остановить музыку
 	public void StopMusic()
 	{
+		musicDelayedCall.Kill();
 		AudioSource source = audioSources[2];
 			source.DOFade(0, 0.2f).OnComplete(() =>
 			{

@@ -80,7 +80,7 @@ public class MPlayerEdit : MonoBehaviour{
         SetVisibleAllPlayers(false);
 
         RectTransform rect = playerArea[playerIndex]; 
-        Button btnEdit = rect.GetComponentInChildren<Button>(); 
+        Button btnEdit = rect.GetComponentInChildren<Button>(true); 
         btnEdit.gameObject.SetActive(false);      
         rect.gameObject.SetActive(true);        
         playerEditController.playerController = playerControllers[playerIndex];  

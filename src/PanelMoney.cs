@@ -26,8 +26,8 @@ public class PanelMoney : MonoBehaviour
         var len = money.Length;
         var index = 0;
         // Digits go in reverse, so symbols[0] holds the ones digit; a balance with more digits
-        // than symbols runs past the array.
-        for (int i = len - 1; i >= 0; i--)
+        // than symbols shows only its lowest ones.
+        for (int i = len - 1; i >= 0 && index < symbols.Length; i--)
         {
             symbols[index].text = money[i] + string.Empty;
             index++;

@@ -265,4 +265,12 @@ wait 3");
 			"Ad: rewarded video shown", ">> done: click ButtonVideo", "Money1000: 3", ">> done: click ButtonMenu", "Play: Играть");
 		Assert.DoesNotContain("Рекламная пауза", output);
 	}
+
+	[Fact]
+	public void ABalanceLongerThanTheDisplayShowsItsLastDigitsAndTheGameStarts()
+	{
+		Player player = new Player();
+		System.IO.File.WriteAllText(System.IO.Path.Combine(player.Data, "prefs.json"), "{\"ints\":{\"moneyBalance\":12345678}}");
+		InOrder(player.Play("wait 5", "--scene", "GameScene"), "Money1: 8", "Money1000000: 2", "Leader: Добрый вечер, дорогие друзья!");
+	}
 }
