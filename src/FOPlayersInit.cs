@@ -126,9 +126,9 @@ public class FOPlayersInit : MonoBehaviour
         }
 
         int botIndex = index;
-        if (playerWithAvatarIndex != -1 && UnityEngine.Random.Range(0, 1) == 1)
+        if (playerWithAvatarIndex != -1 && UnityEngine.Random.Range(0, 2) == 1)
         {
-            playerControllers[botIndex].InitRandom(playerControllers[0].GetAvatarData(), true);
+            playerControllers[botIndex].InitRandom(playerControllers[playerWithAvatarIndex].GetAvatarData(), true);
         }
         else
         {

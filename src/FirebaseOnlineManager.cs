@@ -1,6 +1,8 @@
 using Firebase.Database;
+using Firebase.Extensions;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using DG.Tweening;
 using UnityEngine.Events;
@@ -206,6 +208,7 @@ public class FirebaseOnlineManager
         if (count == 0)
         {
             tweenCheckPlayers = DOVirtual.DelayedCall(5, CheckPlayersCount, true);
+            return;
         }
 
         if (count == 2)
@@ -339,7 +342,7 @@ public class FirebaseOnlineManager
     public void AddToRoom()
     {
         DEBUG.Log("AddToRoom");
-        roomsRef.RunTransaction(AddToRoom).ContinueWith(task =>
+        roomsRef.RunTransaction(AddToRoom).ContinueWithOnMainThread(task =>
         {
             if (task.IsFaulted)
             {
@@ -365,6 +368,7 @@ public class FirebaseOnlineManager
     {
         try
         {
+            firstPlayer = false;
             Dictionary<string, object> rooms = null;
             rooms = mutableData.Value as Dictionary<string, object>;
             myPlayerData = GetMyPlayerData();
@@ -382,6 +386,15 @@ public class FirebaseOnlineManager
                 return TransactionResult.Success(mutableData);
             }
             int index = rooms.Count;
+            // an emptied room is deleted, so the last room is the one with the highest number
+            foreach (string roomKey in rooms.Keys)
+            {
+                int roomNumber;
+                if (int.TryParse(roomKey.Substring(4), out roomNumber) && roomNumber > index)
+                {
+                    index = roomNumber;
+                }
+            }
             int lastIndex = index;
             Dictionary<string, object> room = null;
 
@@ -463,7 +476,7 @@ public class FirebaseOnlineManager
 
     public void SendRotateBaraban(float currentRotation, float newRotation)
     {
-        string action = string.Format("{0}@{1}@{2}", "r_b", currentRotation, newRotation);
+        string action = string.Format(CultureInfo.InvariantCulture, "{0}@{1}@{2}", "r_b", currentRotation, newRotation);
         SendActionToAll(action);
     }
 
@@ -782,8 +795,8 @@ public class FirebaseOnlineManager
 
         if (actionTypeString.Equals("r_b"))
         {
-            float currentRotation = float.Parse(splitted[1]);
-            float newRotation = float.Parse(splitted[2]);
+            float currentRotation = float.Parse(splitted[1], CultureInfo.InvariantCulture);
+            float newRotation = float.Parse(splitted[2], CultureInfo.InvariantCulture);
 
             GameController.Instance.ResetStepTime();
             GameController.Instance.GetBaraban().RotateBarabanOnline(currentRotation, newRotation);

@@ -145,7 +145,8 @@ public class FOnlineTests
 	public void ThreeProgramsMeetInOneRoomAndSeeEachOthersSpinLetterWordAndLeaving()
 	{
 		string net = Player.Fresh();
-		Player[] p = { new Player(net).Start(), new Player(net).Start(), new Player(net).Start() };
+		// Boris's device writes decimals with a comma
+		Player[] p = { new Player(net).Start(), new Player(net) { Culture = "de_DE.UTF-8" }.Start(), new Player(net).Start() };
 		try
 		{
 			string[] names = { "Анна", "Борис", "Вера" };
@@ -295,5 +296,16 @@ public class FOnlineTests
 			Assert.Contains("Play: Играть", Do(p, "click ButtonExit\nwait 1"));
 			Assert.Null(Database(net)?["rooms"]);
 		}
+	}
+
+	[Fact]
+	public void AfterAnEarlierRoomWasEmptiedTheNextPlayerJoinsTheLastRoom()
+	{
+		// today's first room emptied and was deleted; the second waits with one player
+		string net = Player.Fresh(), today = DateTime.Now.ToString("yyyy_M_d");
+		Seed(net, "{\"rooms\":{\"" + today + "\":{\"2\":{\"room2\":{\"player1\":{\"id\":\"x\",\"name\":\"Ирина\",\"avatar\":\"0;1;0;0;0&1;0;0;0;0;0\",\"points\":0}}}}}}");
+		string waiting = Run(Player.Fresh(), net, "wait 1\nclick ButtonPlay\nwait 1\nclick ButtonOnlineRooms\nwait 8");
+		Assert.Contains("Player1: Ирина", waiting);
+		Assert.Contains("Player2: Гость", waiting);
 	}
 }

@@ -10,6 +10,8 @@ public class Player : IDisposable
 {
 	public readonly string Data;
 	public readonly string Net;
+	// the device's locale (LC_ALL), e.g. "de_DE.UTF-8"; the machine's when null
+	public string Culture;
 	Process process;
 	readonly StringBuilder output = new StringBuilder();
 	int done, sent, mark;
@@ -37,6 +39,8 @@ public class Player : IDisposable
 			RedirectStandardError = true,
 			WorkingDirectory = Data,
 		};
+		if (Culture != null)
+			info.Environment["LC_ALL"] = Culture;
 		info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Game.dll"));
 		foreach (string option in new[] { "--data", Data, "--net", Net, "--seed", "1" }.Concat(options))
 			info.ArgumentList.Add(option);
