@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using CodeStage.AntiCheat.ObscuredTypes;
 using DG.Tweening;
 using Firebase;
 using Firebase.Auth;
 using Firebase.Database;
+using Firebase.Extensions;
 using Firebase.Unity.Editor;
 using GooglePlayGames;
 using GooglePlayGames.BasicApi;
@@ -444,6 +446,7 @@ public class GooglePlayManager : RealTimeMultiplayerListener
 		}
 
 		saving = false;
+		conflictTryResolveCount = 0;
 		onCloudActionSuccess = onActionSuccess;
 		
 		ISavedGameClient savedGame = PlayGamesPlatform.Instance.SavedGame;
@@ -494,7 +497,7 @@ public class GooglePlayManager : RealTimeMultiplayerListener
 
 		if ( onCloudActionSuccess != null )
 		{
-			onCloudActionSuccess( true );
+			onCloudActionSuccess( status == SavedGameRequestStatus.Success );
 			onCloudActionSuccess = null;
 		}
 	}
@@ -544,6 +547,7 @@ public class GooglePlayManager : RealTimeMultiplayerListener
 		}
 
 		saving = true;
+		conflictTryResolveCount = 0;
 		
 		ISavedGameClient savedGame = PlayGamesPlatform.Instance.SavedGame;
 		savedGame.OpenWithManualConflictResolution(CLOUD_FILENAME, 
@@ -552,6 +556,10 @@ public class GooglePlayManager : RealTimeMultiplayerListener
 		                                           OnConflictCallback, 
 		                                           (status, gameMetadata) =>
 		                                           {
+			                                           if ( status != SavedGameRequestStatus.Success )
+			                                           {
+				                                           return;
+			                                           }
 			                                           UserStatistics userStatistics = UserDataManager.get().userStatistics;
 			                                           int moneys = (int) userStatistics.gamesPlayed + (int) userStatistics.moneyWon + InventoryStorage.Instance.GetInventoryCount();
 			                                           TimeSpan played = new TimeSpan(moneys);
@@ -620,10 +628,15 @@ public class GooglePlayManager : RealTimeMultiplayerListener
 		}
 		
 		FirebaseAuth auth = FirebaseAuth.DefaultInstance;
-		auth.SignInWithEmailAndPasswordAsync( email, password ).ContinueWith(task =>
+		auth.SignInWithEmailAndPasswordAsync( email, password ).ContinueWithOnMainThread(task =>
 		{
+			// the service sign-in stands without the database, as with no network above
 			if ( task.IsCanceled )
 			{
+				if ( onSignInActionSuccess != null )
+				{
+					onSignInActionSuccess( true );
+				}
 				return;
 			}
 			if ( task.IsFaulted )
@@ -632,6 +645,10 @@ public class GooglePlayManager : RealTimeMultiplayerListener
 				if ( noUser )
 				{
 					CreateFirebaseUser( email, password );
+				}
+				else if ( onSignInActionSuccess != null )
+				{
+					onSignInActionSuccess( true );
 				}
 				return;
 			}
@@ -645,7 +662,7 @@ public class GooglePlayManager : RealTimeMultiplayerListener
 	private void CreateFirebaseUser( String email, String password )
 	{
 		FirebaseAuth auth = FirebaseAuth.DefaultInstance;
-		auth.CreateUserWithEmailAndPasswordAsync( email, password ).ContinueWith(task =>
+		auth.CreateUserWithEmailAndPasswordAsync( email, password ).ContinueWithOnMainThread(task =>
 		{
 			if ( task.IsCanceled )
 			{
@@ -720,7 +737,7 @@ public class GooglePlayManager : RealTimeMultiplayerListener
 			return;
 		}
 		
-		settingsRef.GetValueAsync().ContinueWith(task => 
+		settingsRef.GetValueAsync().ContinueWithOnMainThread(task => 
 		{
 	        if (task.IsFaulted) 
 			{}
@@ -947,7 +964,7 @@ public class GooglePlayManager : RealTimeMultiplayerListener
 			return;
 		}
 
-		myPlayerRef.GetValueAsync().ContinueWith(task => 
+		myPlayerRef.GetValueAsync().ContinueWithOnMainThread(task => 
 		                                         {
 			                                         try
 				                                         {
@@ -1568,7 +1585,7 @@ public class GooglePlayManager : RealTimeMultiplayerListener
 			return;
 		}
 		
-		string param = String.Format( "{0}@{1}", currentRotation, newRotation );
+		string param = String.Format( CultureInfo.InvariantCulture, "{0}@{1}", currentRotation, newRotation );
 		SendMessageToAll( ACTION_ROTATE_BARABAN, param );
 	}
 	
@@ -1854,8 +1871,8 @@ public class GooglePlayManager : RealTimeMultiplayerListener
 			Lock();
 			
 			string[] rotationData = param.Split('@');
-			float currentRotation = float.Parse(rotationData[ 0 ]);
-			float newRotation = float.Parse(rotationData[ 1 ]);
+			float currentRotation = float.Parse(rotationData[ 0 ], CultureInfo.InvariantCulture);
+			float newRotation = float.Parse(rotationData[ 1 ], CultureInfo.InvariantCulture);
 
 			GameController.Instance.ResetStepTime();
 			GameController.Instance.GetBaraban().RotateBarabanOnline(currentRotation, newRotation);

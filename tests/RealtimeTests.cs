@@ -41,7 +41,8 @@ public class RealtimeTests
 	public void ThreeProgramsAreMatchedPlayOneRoomAndTheOthersGoOnWhenOneLeaves()
 	{
 		string net = Player.Fresh();
-		Player[] all = { new Player(net).Start(), new Player(net).Start(), new Player(net).Start() };
+		// the second device writes decimals with a comma
+		Player[] all = { new Player(net).Start(), new Player(net) { Culture = "de_DE.UTF-8" }.Start(), new Player(net).Start() };
 		string dropped;
 		try
 		{
