@@ -69,11 +69,12 @@ public class VKManager : MonoBehaviour
 		WWW www = new WWW("file:///" + screenshotPath);
 		yield return www;
 
-		// If the file can't be read, nothing is posted and onPostFinished is not invoked.
+		// If the file can't be read, nothing is posted: the error is shown and onPostFinished invoked.
 		if (string.IsNullOrEmpty(www.error))
 		{
 			Texture2D loadedtexture = www.texture;
 			jpegScreenShotBytes = loadedtexture.EncodeToJPG();
+			Destroy(loadedtexture);
 
 			List<ShareImage> images = new List<ShareImage>();
 			ShareImage imageData = new ShareImage { data = jpegScreenShotBytes, imageName = "screenshot.jpg", imagetype = ImageType.Jpeg };
@@ -82,6 +83,12 @@ public class VKManager : MonoBehaviour
             VKShare shareRequest = new VKShare(OnShareFinished, message, images, link, 0);
             shareRequest.Share();
 		}
+		else
+		{
+			onPostFinished?.Invoke();
+			UserDataManager.get().ShowToast("Что-то пошло не так. Ошибка: " + www.error, true);
+		}
+		www.Dispose();
 	}
 
     private void OnShareFinished(VKRequest resp)

@@ -90,5 +90,10 @@ namespace UnityEngine
 		}
 
 		public override bool keepWaiting { get { return false; } }
+
+		public void Dispose()
+		{
+			bytes = null;
+		}
 	}
 }
