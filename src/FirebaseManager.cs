@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Firebase.Database;
+using Firebase.Extensions;
 
 /// <summary>
 /// Lazily created singleton shared by the editor panels; it holds the signed-in database
@@ -45,7 +46,7 @@ public class FirebaseManager
         string password = "FIREBASE_PASSWORD_PLACEHOLDER";
 
         FirebaseAuth auth = FirebaseAuth.DefaultInstance;
-        auth.SignInWithEmailAndPasswordAsync(email, password).ContinueWith(task => {
+        auth.SignInWithEmailAndPasswordAsync(email, password).ContinueWithOnMainThread(task => {
             if (task.IsCanceled)
             {
                 return;
@@ -70,7 +71,7 @@ public class FirebaseManager
     private void CreateFirebaseUser(string email, string password)
     {
         FirebaseAuth auth = FirebaseAuth.DefaultInstance;
-        auth.CreateUserWithEmailAndPasswordAsync(email, password).ContinueWith(task => {
+        auth.CreateUserWithEmailAndPasswordAsync(email, password).ContinueWithOnMainThread(task => {
             if (task.IsCanceled)
             {
                 UnityEngine.Debug.LogError("CreateFirebaseUser was canceled.");
@@ -124,7 +125,7 @@ public class FirebaseManager
     public void SaveLevel(int questionId, int level, System.Action<Task> callback = null)
     {
         // Question ids become child keys as strings, so id 42 is written to questions/42/level.
-        questionsRef.Child(string.Empty + questionId).Child("level").SetValueAsync(level).ContinueWith(task => {
+        questionsRef.Child(string.Empty + questionId).Child("level").SetValueAsync(level).ContinueWithOnMainThread(task => {
             if (callback != null)
             {
                 callback(task);
@@ -134,7 +135,7 @@ public class FirebaseManager
 
     public void SaveTheme(int questionId, string theme, System.Action<Task> callback = null)
     {
-        questionsRef.Child(string.Empty + questionId).Child("theme").SetValueAsync(theme).ContinueWith(task => {
+        questionsRef.Child(string.Empty + questionId).Child("theme").SetValueAsync(theme).ContinueWithOnMainThread(task => {
             if (callback != null)
             {
                 callback(task);
@@ -149,7 +150,7 @@ public class FirebaseManager
     public void LoadLevel(int questionId, QuestionPanelScript panel)
     {
         panel.HideToggles();
-        questionsRef.Child(string.Empty + questionId).GetValueAsync().ContinueWith(task => {
+        questionsRef.Child(string.Empty + questionId).GetValueAsync().ContinueWithOnMainThread(task => {
             if (task.IsFaulted)
             {
             }
@@ -161,8 +162,7 @@ public class FirebaseManager
                     // A missing or unreadable level gives -1, which SetLevel treats as "no level
                     // selected".
                     long level = GetLong(snapshot, "level", defaultValue: -1);
-                    // This continuation may run off Unity's main thread; any exception from
-                    // touching the panel is swallowed by the catch.
+                    // Any exception from touching the panel is swallowed by the catch.
                     panel.SetLevel((int)level);
                 }
                 catch (System.Exception)
@@ -178,7 +178,7 @@ public class FirebaseManager
     public void LoadTheme(int questionId, QuestionPanelScript panel)
     {
         panel.HideToggles();
-        questionsRef.Child(string.Empty + questionId).GetValueAsync().ContinueWith(task => {
+        questionsRef.Child(string.Empty + questionId).GetValueAsync().ContinueWithOnMainThread(task => {
             if (task.IsFaulted)
             {
             }
@@ -222,14 +222,12 @@ public class FirebaseManager
                         int inputQdId;
                         if (int.TryParse(child.Key, out inputQdId))
                         {
-                            // The one-argument GetLong reads the child's own value, so a record
-                            // stored as a dictionary yields its last value as the level.
-                            int level = (int)GetLong(child);
-                            // Assumes the key also exists in questionsForImport; a missing entry
-                            // gives null, the comparison throws, and the catch stops the whole
-                            // import with nothing saved.
+                            // The record also holds a theme string, so only its level child is
+                            // read; a record without a level, or a level unset (-1), is skipped.
+                            int level = (int)GetLong(child, "level", -1);
+                            // Ids missing from questionsForImport are skipped as well.
                             QuestionData inputQd = questionsForImport[inputQdId] as QuestionData;
-                            if (!IsQuestionExist(inputQd, questions))
+                            if (level > -1 && inputQd != null && !IsQuestionExist(inputQd, questions))
                             {
                                 // New ids continue after the highest existing id in that level, so
                                 // ids 3, 7 and 5 give 8 for the new question.

@@ -88,6 +88,10 @@ public class QuestionPanelScript : MonoBehaviour
         panelImportButtons.SetActive(importMode);
         if (importMode)
         {
+            // An earlier call's listeners go first, so CleanToggles cannot clear the level.
+            importButtons[0].onValueChanged.RemoveAllListeners();
+            importButtons[1].onValueChanged.RemoveAllListeners();
+            importButtons[2].onValueChanged.RemoveAllListeners();
             CleanToggles();
             int index = q.level;
             if (index > -1)
