@@ -21,12 +21,13 @@ public class EditorQuestions : MonoBehaviour
     public Text logText;
     private string PlayFabId;
 
-    private static string BASE_PATH = "E:/Unity/Projects/PoleChudes2017_2";
+    // The app's own folder, writable on a device too; asked for only once the scene runs.
+    private static string BASE_PATH { get { return Application.persistentDataPath; } }
 
-    private static string BASE_PATH_QUESTIONS = BASE_PATH + "/Questions";
+    private static string BASE_PATH_QUESTIONS { get { return BASE_PATH + "/Questions"; } }
 
     //Путь для зашифрованного файла.
-    private static string BASE_PATH_QUESTIONS_CRYPT = BASE_PATH + "/Assets/Resources/xml";
+    private static string BASE_PATH_QUESTIONS_CRYPT { get { return BASE_PATH + "/Assets/Resources/xml"; } }
 
     private Dictionary<int, QuestionPanelScript> mapPanels;
 
@@ -46,8 +47,8 @@ public class EditorQuestions : MonoBehaviour
 
     void Start()
     {
-        // With onDevice set, questions come from the encrypted Resources assets and the import
-        // toggle is hidden. The folder button does nothing, and panel edits are not written to
+        // With onDevice set, questions come from the encrypted Resources assets (or the copy an Add
+        // saved) and the import toggle is hidden. The folder button does nothing, and panel edits are not written to
         // disk. Add still calls saveQuestions.
         onDevice = true;
 
@@ -98,7 +99,11 @@ public class EditorQuestions : MonoBehaviour
         buttonNext.onClick.RemoveAllListeners();
         buttonNext.onClick.AddListener(() =>
          {
-             startIndex += PAGE_SIZE;
+             int count = toggleImportMode.isOn ? questionsForImport.Count : questions[questionLevelSelect.value].Count;
+             if (startIndex + PAGE_SIZE < count)
+             {
+                 startIndex += PAGE_SIZE;
+             }
              if (toggleImportMode.isOn)
              {
                  ShowQuestionsForImport();
@@ -228,8 +233,10 @@ public class EditorQuestions : MonoBehaviour
     //Загрузка вопросов с xml файла, зашифрованных.
     private void loadQuestionsOnDevice(int level)
     {
-        // Resources paths have no extension. "xml/questionsN" is the encrypted file saveQuestions
-        // writes under BASE_PATH_QUESTIONS_CRYPT. A missing asset leaves the level empty.
+        // Resources paths have no extension. Once saveQuestions has written its encrypted copy under
+        // BASE_PATH_QUESTIONS_CRYPT, that copy is read in place of the asset "xml/questionsN". A
+        // missing asset leaves the level empty.
+        string pathCrypt = string.Format(BASE_PATH_QUESTIONS_CRYPT + Path.DirectorySeparatorChar + "questions{0}.xml", level);
         TextAsset textQuestions = Resources.Load<TextAsset>("xml/questions" + level);
         if (textQuestions == null)
         {
@@ -238,7 +245,7 @@ public class EditorQuestions : MonoBehaviour
 
         XmlDocument xmlQuestionDoc = new XmlDocument();
         // The asset holds StringUtils.encrypt output, so it must be decrypted before parsing.
-        xmlQuestionDoc.LoadXml(StringUtils.decrypt(textQuestions.text));
+        xmlQuestionDoc.LoadXml(StringUtils.decrypt(File.Exists(pathCrypt) ? File.ReadAllText(pathCrypt) : textQuestions.text));
 
         XmlNodeList nodeList = xmlQuestionDoc.GetElementsByTagName("question");
 
@@ -454,7 +461,7 @@ public class EditorQuestions : MonoBehaviour
 
 
         // The same XML goes to the plain file that loadQuestions reads and, encrypted, to the
-        // Resources copy that loadQuestionsOnDevice reads.
+        // copy that loadQuestionsOnDevice reads.
         string path = string.Format(BASE_PATH_QUESTIONS + Path.DirectorySeparatorChar + "questions{0}.xml", level);
         print(path);
         // Creates the folder if it is absent; this is a no-op when it exists.

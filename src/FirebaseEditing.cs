@@ -58,7 +58,10 @@ public class FirebaseEditing : MonoBehaviour {
         buttonNext.onClick.AddListener(() =>
         {
             
-            startIndex += PAGE_SIZE;
+            if (startIndex + PAGE_SIZE < questions.Count)
+            {
+                startIndex += PAGE_SIZE;
+            }
             ShowQuestions();
 
             PlayerPrefs.SetInt("startIndex", startIndex);
@@ -149,6 +152,7 @@ public class FirebaseEditing : MonoBehaviour {
             return;
         }
         string text = reader.ReadToEnd();
+        reader.Close();
         if (text == null)
         {
             return;

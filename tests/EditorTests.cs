@@ -8,8 +8,7 @@ using Xunit;
 
 public class EditorTests
 {
-	// EditorQuestions writes under this folder, which the code names as a Windows path; here it lies in the working folder
-	// the editor writes under the project folder its code names, relative to the working folder here
+	// EditorQuestions writes under the app's data folder
 	static string Written(string data, string folder)
 	{
 		return File.ReadAllText(Directory.GetFiles(data, "questions0.xml", SearchOption.AllDirectories).Single(f => f.Replace('\\', '/').EndsWith(folder + "/questions0.xml")));
@@ -57,6 +56,9 @@ quit", "--scene", "EditorQuestions");
 		JsonProperty saved = Database(player).GetProperty("questions").EnumerateObject().Single();
 		Assert.Equal("Новая тема", saved.Value.GetProperty("theme").GetString());
 		Assert.Contains("type NewTheme Насекомые\nId: ID:" + saved.Name + "\n", output.Replace("\r", ""));
+
+		// opened again, the added question is still on the last page
+		Assert.Contains("Id: ID:" + id + "\nQuestionText: Кто живёт в улье", player.Play("wait 0.1\nclick ButtonEnd\nquit", "--scene", "EditorQuestions").Replace("\r", ""));
 	}
 
 	[Fact]
