@@ -301,9 +301,9 @@ public class QuestionsStorage
         int[] keys = new int[length];
         questionsMap.Keys.CopyTo(keys, 0);
 
-        // Once the seen count equals this level's question count, the history is wiped so that
-        // selection starts over. The check compares counts, not contents.
-        if (questionsWasArray.Count == length)
+        // Once every question of this level has been seen, the history is wiped so that selection
+        // starts over; seen ids that are not in this level do not count.
+        if (Array.TrueForAll(keys, questionsWasArray.Contains))
         {
             ClearQuestionsWasList();
         }

@@ -67,6 +67,11 @@ public class RulesTests
 		int next = questions.GetNewQuestionId(2);
 		Assert.Contains(next, ids);
 		Assert.Equal(next + ",", ObscuredPrefs.GetString(UserDataManager.get().Key("questionsWas", 2), ""));
+
+		// all seen, with an id the level no longer holds: the list starts over as well
+		ObscuredPrefs.SetString(UserDataManager.get().Key("questionsWas", 2), string.Join(",", ids) + "," + (ids.Last() + 1));
+		questions.BaseInit(true);
+		Assert.Contains(questions.GetNewQuestionId(2), ids);
 	}
 
 	[Fact]
