@@ -2878,7 +2878,10 @@ public class GameController : MonoBehaviour
 				{
 					GooglePlayManager.get().FOM().SendLeaveGame();
 				}
+                // LeaveRoom loads the menu itself.
                 LeaveRoom(UserDataManager.State.LEAVE_BY_EXIT);
+                Time.timeScale = 1f;
+                return;
             }
 
 			Time.timeScale = 1f;

@@ -85,9 +85,9 @@ public class PrizeBox : MonoBehaviour
     public void GivePrize(PrizeData prize)
     {
         bool giveToMainPlayer = true;
-        // Online, the item goes to the local inventory only when it is the local player's turn;
-        // otherwise only the animation is shown.
-        if(UserDataManager.get().IsOnlineMode() && !GameController.Instance.IsMyTurn())
+        // The item goes to the local inventory only when it is the local player's turn; otherwise
+        // only the animation is shown.
+        if(!GameController.Instance.IsMyTurn())
         {
             giveToMainPlayer = false;
         }
@@ -174,7 +174,7 @@ public class PrizeBox : MonoBehaviour
 
     public void Show()
     {
-        buttonMoney.GetComponentInParent<RectTransform>().gameObject.SetActive(true);
+        buttonMoney.transform.parent.gameObject.SetActive(true);
     }
 
     private void Hide()

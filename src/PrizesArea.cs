@@ -60,6 +60,8 @@ public class PrizesArea : MonoBehaviour {
 
 	public void Clear() {
 		prizes.Clear();
+		startX = 0f;
+		startY = -60f;
 
 		int childCount = transform.childCount;
 		// Destroy is deferred to the end of the frame, so the child count stays stable during this
