@@ -137,7 +137,8 @@ public class Baraban : MonoBehaviour
 			rotationResult += SECTOR_SIZE * 0.5f;
 		}
 
-		if (UserDataManager.get().IsSingleMode())
+		// A restored spin replays its saved angle as it was steered then.
+		if (UserDataManager.get().IsSingleMode() && !restore)
 		{
 			if (!superFinal && GameController.Instance.IsMyTurn())
 			{

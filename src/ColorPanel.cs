@@ -142,7 +142,8 @@ public class ColorPanel : MonoBehaviour
         {
             rects[i].SetColor(colors[i]);
         }
-        // Highlights the first swatch but leaves selectedColorIndex and the preview unchanged.
+        // Highlights and selects the first swatch; the preview is left unchanged.
+        selectedColorIndex = 0;
         rects[0].Select();
     }
 

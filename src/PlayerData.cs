@@ -45,7 +45,7 @@ public class PlayerData
     public override string ToString()
     {
         // The field order must match Init: name, points, avatar, me, npc, out. A '#' inside the
-        // name would shift every field after it.
+        // name is read back by Init from the last five fields.
         string result = name + "#" + points + "#" + avatar + "#" + (me ? "1" : "0") + "#" + (npc ? "1" : "0") + "#" + (outFromGame ? "1" : "0");
         return result;
     }
@@ -65,6 +65,14 @@ public class PlayerData
             // At least 4 fields are required. The npc and out fields are optional, which keeps
             // shorter strings readable.
             string[] a = saved.Split('#');
+            // More than six fields come from a '#' in the name: it takes all but the last five.
+            if (a.Length > 6)
+            {
+                string[] fields = new string[6];
+                fields[0] = string.Join("#", a, 0, a.Length - 5);
+                Array.Copy(a, a.Length - 5, fields, 1, 5);
+                a = fields;
+            }
             name = a[0];
             points = int.Parse(a[1]);
             avatar = a[2];

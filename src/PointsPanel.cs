@@ -89,15 +89,15 @@ public class PointsPanel : MonoBehaviour
 
     public void HideMessage(TweenCallback callback = null)
     {
-        // The callback is added with a second OnComplete on the same tween.
-        var t = bubbleCanvasGroup.DOFade(0, 0.5f).OnComplete(delegate
+        // The bubble is hidden before the callback, which may show it again.
+        bubbleCanvasGroup.DOFade(0, 0.5f).OnComplete(delegate
         {
             bubbleCanvasGroup.gameObject.SetActive(false);
+            if(callback != null)
+            {
+                callback();
+            }
         });
-        if(callback != null)
-        {
-            t.OnComplete(callback);
-        }
     }
 
     public void SetVisiblePlayer(bool visible, TweenCallback callback = null)

@@ -255,9 +255,9 @@ public class RoomObject : MonoBehaviour {
 		var mts = baseMaterials[index];
 
 		// Material counts must match the saved lists taken in Start.
-		int len = meshes[index].materials.Length;
+		int len = meshes[index].sharedMaterials.Length;
 
-		int n = mesh.materials.Length;
+		int n = mesh.sharedMaterials.Length;
 		var newMaterials = new Material[n];
 		for (int i = 0; i < n; i++) {
 			newMaterials [i] = mts[i];
@@ -283,7 +283,7 @@ public class RoomObject : MonoBehaviour {
 	private void ChangeMeshColorToBlack(int index) {
 		var mesh = meshes[index];
 
-		int len = mesh.materials.Length;
+		int len = mesh.sharedMaterials.Length;
 		var newMaterials = new Material[len];
 		for (int i = 0; i < len; i++) {
 			newMaterials [i] = roomController.materialBlack;
@@ -294,7 +294,7 @@ public class RoomObject : MonoBehaviour {
 	private void ChangeMeshColorToBlackOutline(int index) {
 		var mesh = meshes[index];
 
-		int len = mesh.materials.Length;
+		int len = mesh.sharedMaterials.Length;
 		var newMaterials = new Material[len];
 		for (int i = 0; i < len; i++) {
 			newMaterials [i] = roomController.materialOutline;

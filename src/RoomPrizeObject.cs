@@ -138,8 +138,8 @@ public class RoomPrizeObject : MonoBehaviour
         var colors = baseColors[index];
         var materials = baseMaterials[index];
 
-        var materialsCount = meshes[index].materials.Length;
-        var meshMaterialsCount = mesh.materials.Length;
+        var materialsCount = meshes[index].sharedMaterials.Length;
+        var meshMaterialsCount = mesh.sharedMaterials.Length;
 
         var base_materials = new Material[meshMaterialsCount];
         for (int m = 0; m < meshMaterialsCount; m++)
@@ -160,7 +160,7 @@ public class RoomPrizeObject : MonoBehaviour
     void ChangeMeshColorToBlack(int index)
     {
         var mesh = meshes[index];
-        var meshMaterialsCount = mesh.materials.Length;
+        var meshMaterialsCount = mesh.sharedMaterials.Length;
         var base_materials = new Material[meshMaterialsCount];
         for (int m = 0; m < meshMaterialsCount; m++)
         {
@@ -172,7 +172,7 @@ public class RoomPrizeObject : MonoBehaviour
     void ChangeMeshColorToBlackOutline(int index)
     {
         var mesh = meshes[index];
-        var meshMaterialsCount = mesh.materials.Length;
+        var meshMaterialsCount = mesh.sharedMaterials.Length;
         var base_materials = new Material[meshMaterialsCount];
         for (int m = 0; m < meshMaterialsCount; m++)
         {

@@ -8,12 +8,17 @@ namespace UnityEngine
 
 	public class Renderer : Component
 	{
-		[SerializeField] Material[] sharedMaterials = new Material[0];
+		[SerializeField] Material[] shared = new Material[0];
 
 		public Material[] materials
 		{
-			get { return (Material[])sharedMaterials.Clone(); }
-			set { sharedMaterials = (Material[])value.Clone(); }
+			get { return (Material[])shared.Clone(); }
+			set { shared = (Material[])value.Clone(); }
+		}
+
+		public Material[] sharedMaterials
+		{
+			get { return (Material[])shared.Clone(); }
 		}
 	}
 
