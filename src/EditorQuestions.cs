@@ -48,8 +48,8 @@ public class EditorQuestions : MonoBehaviour
     void Start()
     {
         // With onDevice set, questions come from the encrypted Resources assets (or the copy an Add
-        // saved) and the import toggle is hidden. The folder button does nothing, and panel edits are not written to
-        // disk. Add still calls saveQuestions.
+        // saved) and the import toggle is hidden. The folder button does nothing, and panel edits
+        // are not written to disk. Add still calls saveQuestions.
         onDevice = true;
 
         mapPanels = new Dictionary<int, QuestionPanelScript>();
